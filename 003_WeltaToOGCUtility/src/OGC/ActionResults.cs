@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using WeltaTo.OGCUtility.OGC.XmlConverters;
+
+namespace WeltaTo.OGCUtility.OGC
+{
+    public class ActionResults
+    {
+        [XmlElement("Feature")]
+        public List<Feature> Features { get; set; }
+    }
+}

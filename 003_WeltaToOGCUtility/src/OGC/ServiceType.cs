@@ -1,0 +1,8 @@
+namespace WeltaTo.OGCUtility.OGC
+{
+    public enum ServiceType
+    {
+        WFS = 1,
+        WMTS = 2
+    }
+}
