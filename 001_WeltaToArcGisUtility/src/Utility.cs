@@ -31,7 +31,7 @@ namespace WeltaTo.ArcGisUtility
         /// </summary>
         public static ISpatialReference CreateSpatialReferenceBySRID(int epsgCode)
         {
-            Type type = Type.GetTypeFromProgID("esriGeometry.SpatialReferenceEnvironment");
+            Type type = typeof(SpatialReferenceEnvironmentClass);
             ISpatialReferenceFactory2 factory = Activator.CreateInstance(type)
                 as ISpatialReferenceFactory2;
             return factory.CreateSpatialReference(epsgCode);
@@ -101,7 +101,7 @@ namespace WeltaTo.ArcGisUtility
 
                 //  Add the feature to the feature class.
                 IFeature newFeature = featureClass.CreateFeature();
-                newFeature.Shape_2 = geometry;
+                newFeature.Shape = geometry;
                 newFeature.Store();
             }
         }
@@ -118,7 +118,7 @@ namespace WeltaTo.ArcGisUtility
             }
 
             //  Get the class type and instantiate it as a IWorkspaceFactory object.
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(factoryType);
 
             return workspaceFactory.OpenFromFile(directory, 0);
@@ -126,7 +126,7 @@ namespace WeltaTo.ArcGisUtility
 
         public static IFeatureWorkspace CreateInMemoryWorkspace(string name)
         {
-            Type factoryType = Type.GetTypeFromProgID("esriDataSourcesGDB.InMemoryWorkspaceFactory");
+            Type factoryType = typeof(ESRI.ArcGIS.DataSourcesGDB.InMemoryWorkspaceFactoryClass);
             IWorkspaceFactory2 workspaceFactory = Activator.CreateInstance(factoryType) as IWorkspaceFactory2;
             IWorkspaceName workspaceName = workspaceFactory.Create(null, name, null, 0);
             IName name2 = (IName)workspaceName;
@@ -136,8 +136,8 @@ namespace WeltaTo.ArcGisUtility
 
         public static IWorkspace CreateFileGdbScratchWorkspace()
         {
-            Type factoryType = Type.GetTypeFromProgID(
-                "esriDataSourcesGDB.FileGDBScratchWorkspaceFactory");
+            Type factoryType = typeof(
+                ESRI.ArcGIS.DataSourcesGDB.FileGDBScratchWorkspaceFactoryClass);
             IScratchWorkspaceFactory workspaceFactory = (IScratchWorkspaceFactory)Activator.CreateInstance(factoryType);
             IWorkspace workspace = workspaceFactory.DefaultScratchWorkspace;
             return workspace;
@@ -145,8 +145,8 @@ namespace WeltaTo.ArcGisUtility
 
         public static IWorkspace CreateNewFileGdbScratchWorkspace()
         {
-            Type factoryType = Type.GetTypeFromProgID(
-                "esriDataSourcesGDB.FileGDBScratchWorkspaceFactory");
+            Type factoryType = typeof(
+                ESRI.ArcGIS.DataSourcesGDB.FileGDBScratchWorkspaceFactoryClass);
             IScratchWorkspaceFactory2 workspaceFactory;
             workspaceFactory = (IScratchWorkspaceFactory2)Activator.CreateInstance(factoryType);
             IWorkspace workspace = workspaceFactory.CreateNewScratchWorkspace();
@@ -155,14 +155,14 @@ namespace WeltaTo.ArcGisUtility
 
         public static IWorkspace CreateFileGdbWorkspace(string folder, string workspaceName)
         {
-            Type type = Type.GetTypeFromProgID("esriDataSourcesGDB.FileGDBWorkspaceFactory");
+            Type type = typeof(ESRI.ArcGIS.DataSourcesGDB.FileGDBWorkspaceFactoryClass);
             IWorkspaceFactory workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(type);
             IWorkspaceName gdbWorkspaceName = workspaceFactory.Create(folder, workspaceName, null, 0);
             IName name = (IName)gdbWorkspaceName;
             return (IWorkspace)name.Open();
         }
 
-        public static bool WorkspaceIsShapefileWorkspace(IWorkspace workspace)
+        public static bool WorkspaceIsShapefileWorkspace(this IWorkspace workspace)
         {
             if (workspace == null)
             {
@@ -587,14 +587,14 @@ namespace WeltaTo.ArcGisUtility
             {
                 if (cursor != null)
                 {
-                    Marshal.ReleaseComObject(cursor);
+                    if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
                 }
             }
 
             return allObjectIds;
         }
 
-        public static List<Int32> IFIDSetToList(IFIDSet set)
+        public static List<Int32> IFIDSetToList(this IFIDSet set)
         {
             List<Int32> intList = new List<Int32>();
             set.Reset();
@@ -616,7 +616,7 @@ namespace WeltaTo.ArcGisUtility
         /// </summary>
         /// <param name="array"></param>
         /// <returns></returns>
-        public static List<Int32> ILongArrayToList(ILongArray array)
+        public static List<Int32> ILongArrayToList(this ILongArray array)
         {
             List<Int32> intList = new List<Int32>(array.Count);
             for(int index = 0; index < array.Count; ++index)
@@ -896,7 +896,7 @@ namespace WeltaTo.ArcGisUtility
         /// Returns a list of all layers contained in the given map and which conform
         /// to the provided class type.
         /// </summary>
-        public static List<T> FindLayerByType<T>(IMap map) where T : class
+        public static List<T> FindLayerByType<T>(this IMap map) where T : class
         {
             List<T> layers = new List<T>();
 
@@ -994,7 +994,7 @@ namespace WeltaTo.ArcGisUtility
         /// Return the requested layer extension implemented by the provided
         /// layer instance.
         /// </summary>
-        public static T GetLayerExtension<T>(ILayer layer) where T: class
+        public static T GetLayerExtension<T>(this ILayer layer) where T: class
         {
             ILayerExtensions exts = layer as ILayerExtensions;
             if (exts != null)

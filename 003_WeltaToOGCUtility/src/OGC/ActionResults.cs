@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using WeltaTo.OGCUtility.OGC.XmlConverters;
 
 namespace WeltaTo.OGCUtility.OGC
 {

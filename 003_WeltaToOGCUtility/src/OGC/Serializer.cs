@@ -8,7 +8,7 @@ namespace WeltaTo.OGCUtility.OGC
     /// <summary>
     /// Utility functions for serializing OGC Capabilities
     /// </summary>
-    public class Serializer
+    public static class Serializer
     {
         /// <summary>
         /// gml prefix in xml
@@ -121,7 +121,7 @@ namespace WeltaTo.OGCUtility.OGC
         /// <typeparam name="T">type of object to reconstitute</typeparam>
         /// <param name="reader">XmlReader containing the object, normally created with Serialize()</param>
         /// <returns>An object of type T</returns>
-        public static T Deserialize<T>(XmlReader reader)
+        public static T Deserialize<T>(this XmlReader reader)
         {
             XmlSerializer xs = new XmlSerializer(typeof(T));
 
