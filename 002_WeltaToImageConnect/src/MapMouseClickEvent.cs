@@ -28,6 +28,13 @@ namespace WeltaTo.ImageConnect
         BlockingCollection<MapListenEventArgs> queue;
         IntPtr hWnd;
 
+        // listen to the mouse over the document's active view (the map display), queueing each move
+        public MapListen(IMxDocument document, BlockingCollection<MapListenEventArgs> queue)
+        {
+            this.queue = queue;
+            this.hWnd = new IntPtr(document.ActiveView.ScreenDisplay.hWnd);
+        }
+
         // start getting all the mouse click events
         public void StartMouseListening()
         {
@@ -51,7 +58,7 @@ namespace WeltaTo.ImageConnect
         // override of the win proc intercepting the mouse messages, place any intercept logic in this method
         public IntPtr OverrideWndProc(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam)
         {
-            if (Msg == NativeMethods.WM_MOUSEMOVE && queue != null)
+            if (Msg == (int)MouseMessages.WM_MOUSEMOVE && queue != null)
             {
                 uint xy = (uint)(IntPtr.Size == 8 ? lParam.ToInt64() : lParam.ToInt32());
                 int mouseX = (short)xy;

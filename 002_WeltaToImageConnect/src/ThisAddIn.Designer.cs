@@ -167,6 +167,11 @@ namespace WeltaTo.ImageConnect
                 get { return "WeltaTo_ImageConnect_VisnavLegendWindow"; }
             }
 
+            internal static string WeltaTo_ImageConnect_View_MainWindow
+            {
+                get { return "WeltaTo_ImageConnect_MainWindow"; }
+            }
+
             internal static string WeltaTo_ImageConnect_WfsEditorExtension
             {
                 get { return "WeltaTo_ImageConnect_WfsEditorExtension"; }

@@ -217,9 +217,9 @@ namespace WeltaTo.OGCUtility
                 // and epsg then holds the code it reports.
                 if (OGC.URN.ExtractEpsg(srsName.Value, ref epsg))
                 {
-                    // The spatial reference factory is created by ProgID on every call that has a
+                    // The spatial reference factory is created on every call that has a
                     // recognised code.
-                    Type t = Type.GetTypeFromProgID("esriGeometry.SpatialReferenceEnvironment");
+                    Type t = typeof(SpatialReferenceEnvironmentClass);
                     ISpatialReferenceFactory2 sref = Activator.CreateInstance(t) as ISpatialReferenceFactory2;
                     // Any exception from the cast, the factory call or the assignment is
                     // discarded. A code the factory rejects therefore leaves the geometry's

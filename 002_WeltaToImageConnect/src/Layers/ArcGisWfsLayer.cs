@@ -8,6 +8,7 @@ using WeltaTo.ArcGisUtility;
 using System.Collections.Generic;
 using WeltaTo.OGCUtility;
 using WeltaTo.OGCUtility.OGC;
+using OGC = WeltaTo.OGCUtility.OGC;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
 
@@ -29,7 +30,7 @@ namespace WeltaTo.ImageConnect.Layers
         {
             OgcWfsLayer = wfsLayer;
             LayerName = layerName;
-            Workspace = Utility.CreateNewFileGdbScratchWorkspace() as IFeatureWorkspace;
+            Workspace = ArcGisUtility.Utility.CreateNewFileGdbScratchWorkspace() as IFeatureWorkspace;
 
             // Strip whitespace from feature class name (spaces not allowed)
             var featureClassName = Regex.Replace(layerName, @"\s", "");
@@ -61,7 +62,7 @@ namespace WeltaTo.ImageConnect.Layers
             fill.NullColor = true;
 
             (Layer as IGeoFeatureLayer).Renderer =
-                Utility.CreateFillRenderer(fill, outLine, 2) as IFeatureRenderer;
+                ArcGisUtility.Utility.CreateFillRenderer(fill, outLine, 2) as IFeatureRenderer;
         }
 
         public void MergeFeatures(XElement wfsFeatureCollection)
@@ -132,7 +133,7 @@ namespace WeltaTo.ImageConnect.Layers
             {
                 if (cursor != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(cursor)) System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
                 }
             }
 
@@ -260,7 +261,7 @@ namespace WeltaTo.ImageConnect.Layers
                 if (WeltaTo.OGCUtility.OGC.URN.ExtractEpsg(OgcWfsLayer.FeatureType.DefaultCRS, ref srid))
                 {
                     // Convert geometry to same SRS as the layer
-                    var sr = Utility.CreateSpatialReferenceBySRID(srid);
+                    var sr = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(srid);
                     if (sr != null)
                     {
                         // need to clone the geometry. Otherwise, Project() blows up

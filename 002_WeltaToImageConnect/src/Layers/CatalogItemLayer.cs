@@ -464,7 +464,7 @@ namespace WeltaTo.ImageConnect.Layers
             IField newField = null;
 
             // Start at the object level -- spatial reference and geometry definition is associated with the shape field
-            Type sreft = Type.GetTypeFromProgID("esriGeometry.SpatialReferenceEnvironment");
+            Type sreft = typeof(SpatialReferenceEnvironmentClass);
             // The factory is created through its ProgID with Activator, so the COM class is
             // resolved at run time.
             ISpatialReferenceFactory2 sref = Activator.CreateInstance(sreft) as ISpatialReferenceFactory2;

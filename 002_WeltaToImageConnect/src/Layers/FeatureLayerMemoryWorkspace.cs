@@ -26,7 +26,7 @@ namespace WeltaTo.ImageConnect.Layers
         public FeatureLayerMemoryWorkspace(int srid)
         {
             SREF = srid;
-            IFeatureWorkspace workspace = Utility.CreateInMemoryWorkspace(TEMP_WORKSPACE_NAME);
+            IFeatureWorkspace workspace = ArcGisUtility.Utility.CreateInMemoryWorkspace(TEMP_WORKSPACE_NAME);
 
             // Create a feature class for default imagery layer and store it so it can be maintained.  
             // Use yellow rectangle for selected image footprint.
@@ -74,7 +74,7 @@ namespace WeltaTo.ImageConnect.Layers
             outlineColor.Blue = 74; 
             IRgbColor feColor = new RgbColorClass();
             feColor.NullColor = true;
-            return Utility.CreateFillRenderer(feColor, outlineColor, 1.5);
+            return ArcGisUtility.Utility.CreateFillRenderer(feColor, outlineColor, 1.5);
         }
 
         private ISimpleRenderer CreateSelectedImageRenderer()
@@ -88,7 +88,7 @@ namespace WeltaTo.ImageConnect.Layers
             feColor.Red = 255;
             feColor.Green = 222;    // 222 is darker than 255
             feColor.Blue = 92;
-            return Utility.CreateFillRenderer(feColor, outlineColor, 2);  
+            return ArcGisUtility.Utility.CreateFillRenderer(feColor, outlineColor, 2);  
         }
     }
 }

@@ -84,7 +84,7 @@ namespace WeltaTo.ImageConnect.Layers
             finally
             {
                 if (insertCursor != null)
-                    Marshal.ReleaseComObject(insertCursor);
+                    if (Marshal.IsComObject(insertCursor)) Marshal.ReleaseComObject(insertCursor);
             }
         }
 
@@ -167,7 +167,7 @@ namespace WeltaTo.ImageConnect.Layers
             {
                 if (null != cursor)
                 {
-                    Marshal.ReleaseComObject(cursor);
+                    if (Marshal.IsComObject(cursor)) Marshal.ReleaseComObject(cursor);
                 }
             }
 
@@ -385,7 +385,7 @@ namespace WeltaTo.ImageConnect.Layers
         private IField CreateShapeField()
         {
             // create a new spatial reference
-            Type t = Type.GetTypeFromProgID("esriGeometry.SpatialReferenceEnvironment");
+            Type t = typeof(SpatialReferenceEnvironmentClass);
             ISpatialReferenceFactory2 factory2 = System.Activator.CreateInstance(t) as ISpatialReferenceFactory2;
 
             // create the shape field with the geometry type and the new spatial reference

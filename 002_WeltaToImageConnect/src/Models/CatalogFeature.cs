@@ -14,7 +14,7 @@ namespace WeltaTo.ImageConnect.Models
     #region NameSpaces
 
     using System.Xml.Linq;
-    using WeltaTo.ArcGISUtility;
+    using WeltaTo.ArcGisUtility;
     using WeltaTo.OGCUtility;
 
     using ESRI.ArcGIS.Geometry;

@@ -192,7 +192,7 @@ namespace WeltaTo.ImageConnect.Services
 
                 short demValue = 0;
 
-                if (!demCache.GetValue(point.X, point.Y, out demValue))
+                if (!demCache.GetValue(point.X, point.Y, ref demValue))
                 {
                     LastLongitude = null;
                     LastLatitude = null;

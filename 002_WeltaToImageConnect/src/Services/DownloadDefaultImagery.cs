@@ -76,7 +76,7 @@ namespace WeltaTo.ImageConnect.Services
       {
         var nameString = name.NameString;
         nameString = Regex.Replace(nameString, "^file:", "", RegexOptions.IgnoreCase);
-        Type shapefileWorkspaceFactoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+        Type shapefileWorkspaceFactoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
         IWorkspaceFactory workspaceFactory = ((IWorkspaceFactory)(Activator.CreateInstance(shapefileWorkspaceFactoryType)));
         workspace = workspaceFactory.OpenFromFile(nameString, 0);
       }
@@ -133,8 +133,8 @@ namespace WeltaTo.ImageConnect.Services
 
       var fieldNames = new List<String>() { "id", "Headline", "IsColor" };
 
-      ISpatialReference spatialReference = Utility.CreateSpatialReferenceBySRID(4326);
-      IFeatureClass featureClass = Utility.SaveObjectsToFeatureClass(
+      ISpatialReference spatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(4326);
+      IFeatureClass featureClass = ArcGisUtility.Utility.SaveObjectsToFeatureClass(
         workspace,
         featureDataset,
         dialog.Model.NewFeatureClassName,
@@ -153,10 +153,10 @@ namespace WeltaTo.ImageConnect.Services
 
         IGeoFeatureLayer layer = ((IGeoFeatureLayer)(ftrLayer));
         // choose a bright random color for the layer
-        List<System.Drawing.Color> colors = Utility.GenerateBrightColors();
+        List<System.Drawing.Color> colors = ArcGisUtility.Utility.GenerateBrightColors();
         Random rand = new Random();
         System.Drawing.Color randomColor = colors[rand.Next(colors.Count)];
-        layer.Renderer = ((IFeatureRenderer)(Utility.CreateOutlineRenderer(randomColor.R, randomColor.G, randomColor.B, 1.0)));
+        layer.Renderer = ((IFeatureRenderer)(ArcGisUtility.Utility.CreateOutlineRenderer(randomColor.R, randomColor.G, randomColor.B, 1.0)));
 
         ArcMap.Document.FocusMap.AddLayer((ILayer)ftrLayer);
       }
@@ -181,7 +181,7 @@ namespace WeltaTo.ImageConnect.Services
 
       IPolygon polygon = null;
 
-      ISpatialReference outSpatialReference = Utility.CreateSpatialReferenceBySRID(4326);
+      ISpatialReference outSpatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(4326);
 
       if (enumFeatures != null)
       {

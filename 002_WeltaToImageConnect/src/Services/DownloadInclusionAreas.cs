@@ -102,7 +102,7 @@ namespace WeltaTo.ImageConnect.Services
                 // This is a shapefile -- convert to file
                 var sName = workspaceName.NameString;
                 sName = Regex.Replace(sName, "^file:", "", RegexOptions.IgnoreCase);
-                var t = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+                var t = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
                 var workspaceFactory = (IWorkspaceFactory)Activator.CreateInstance(t);
                 pWorkspace = workspaceFactory.OpenFromFile(sName, 0);
             }

@@ -68,7 +68,7 @@ namespace WeltaTo.ImageConnect.Services
       {
         nameString = name.NameString;
         nameString = Regex.Replace(nameString, "^file:", "", RegexOptions.IgnoreCase);
-        Type shapefileWorkspaceFactoryType = Type.GetTypeFromProgID("esriDataSourcesFile.ShapefileWorkspaceFactory");
+        Type shapefileWorkspaceFactoryType = typeof(ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass);
         IWorkspaceFactory workspaceFactory = ((IWorkspaceFactory)(Activator.CreateInstance(shapefileWorkspaceFactoryType)));
         workspace = workspaceFactory.OpenFromFile(nameString, 0);
       }
@@ -95,7 +95,7 @@ namespace WeltaTo.ImageConnect.Services
         if (model.DisplayInArcMap)
         {
           // load the layer file into ArcMap from given folder
-          if (Utility.WorkspaceIsShapefileWorkspace(workspace))
+          if (ArcGisUtility.Utility.WorkspaceIsShapefileWorkspace(workspace))
           {
             IFeatureWorkspace featureWorkspace = ((IFeatureWorkspace)(workspace));
             IFeatureClass featureClass = featureWorkspace.OpenFeatureClass(model.NewFeatureClassName);
@@ -115,10 +115,10 @@ namespace WeltaTo.ImageConnect.Services
 
             IGeoFeatureLayer layer = ((IGeoFeatureLayer)(ftrLayer));
             // choose a bright random color for the layer
-            List<System.Drawing.Color> colors = Utility.GenerateBrightColors();
+            List<System.Drawing.Color> colors = ArcGisUtility.Utility.GenerateBrightColors();
             Random rand = new Random();
             System.Drawing.Color randomColor = colors[rand.Next(colors.Count)];
-            layer.Renderer = ((IFeatureRenderer)(Utility.CreateOutlineRenderer(randomColor.R, randomColor.G, randomColor.B, 2.0)));
+            layer.Renderer = ((IFeatureRenderer)(ArcGisUtility.Utility.CreateOutlineRenderer(randomColor.R, randomColor.G, randomColor.B, 2.0)));
 
             ArcMap.Document.AddLayer((ILayer)ftrLayer);
           }

@@ -12,7 +12,7 @@ using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Runtime.CompilerServices;
 using System;
 using System.Collections.Generic;
@@ -135,7 +135,7 @@ namespace WeltaTo.ImageConnect.Services
             if (featureLayerWorkspace != null
                 && featureLayerWorkspace.RpmPolygonsLayer != null
                 && featureLayerWorkspace.RpmPolygonsLayer.Layer != null
-                && Utility.MapHasLayer(ArcMap.Document.FocusMap, featureLayerWorkspace.RpmPolygonsLayer.Layer)
+                && ArcGisUtility.Utility.MapHasLayer(ArcMap.Document.FocusMap, featureLayerWorkspace.RpmPolygonsLayer.Layer)
                 && featureLayerWorkspace.RpmPolygonsLayer.Layer.Visible)
             {
                 return true;
@@ -162,7 +162,7 @@ namespace WeltaTo.ImageConnect.Services
             }
 
             var map = ArcMap.Document.FocusMap;
-            if (!Utility.MapHasLayer(map, gsService.InclusionAreaArcLayer.Layer))
+            if (!ArcGisUtility.Utility.MapHasLayer(map, gsService.InclusionAreaArcLayer.Layer))
             {                                
                 gsService.InclusionAreaArcLayer.RecreateLayer();
                 map.AddLayer(gsService.InclusionAreaArcLayer.Layer);
@@ -236,7 +236,7 @@ namespace WeltaTo.ImageConnect.Services
                 if (layer != null) // will not exist if no images in view to view
                 {
                     // Do not add layer to Toc if it already exists
-                    if (Utility.MapHasLayer(map, layer))
+                    if (ArcGisUtility.Utility.MapHasLayer(map, layer))
                     {
                         return;
                     }
@@ -284,7 +284,7 @@ namespace WeltaTo.ImageConnect.Services
             return featureLayerWorkspace != null &&
                 featureLayerWorkspace.RpmPolygonsLayer != null &&
                 featureLayerWorkspace.RpmPolygonsLayer.Layer != null &&
-                Utility.MapHasLayer(ArcMap.Document.FocusMap, featureLayerWorkspace.RpmPolygonsLayer.Layer);
+                ArcGisUtility.Utility.MapHasLayer(ArcMap.Document.FocusMap, featureLayerWorkspace.RpmPolygonsLayer.Layer);
         }
 
         internal async Task<IEnumerable<CatalogFeature>> FetchDefaultCatalogItems(IEnvelope envelope, int width, int height,
@@ -388,9 +388,9 @@ namespace WeltaTo.ImageConnect.Services
         internal void RemoveInclusionAreaLayer()
         {
             var map = ArcMap.Document.FocusMap;
-            foreach (ILayer layer in Utility.FindLayerByType<IFeatureLayer>(map))
+            foreach (ILayer layer in ArcGisUtility.Utility.FindLayerByType<IFeatureLayer>(map))
             {
-                var extension = Utility.GetLayerExtension<ArcGisWfsLayer>(layer);
+                var extension = ArcGisUtility.Utility.GetLayerExtension<ArcGisWfsLayer>(layer);
                 if (extension != null)
                 {
                     map.DeleteLayer(layer);
@@ -486,18 +486,18 @@ namespace WeltaTo.ImageConnect.Services
 
         public ILayer FindBaseWmtsLayer(IMap map)
         {
-            return Utility.EnumerateTOCLayers(map).FirstOrDefault(l =>
+            return ArcGisUtility.Utility.EnumerateTOCLayers(map).FirstOrDefault(l =>
             {
-                var ext = Utility.GetLayerExtension<DGWMTSLayerExtension>(l);
+                var ext = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(l);
                 return ext == null ? false : ext.BaseLayer;
             });
         }
 
         public ILayer FindVisnavLayer(IMap map)
         {
-            return Utility.EnumerateTOCLayers(map).FirstOrDefault(l =>
+            return ArcGisUtility.Utility.EnumerateTOCLayers(map).FirstOrDefault(l =>
             {
-                var ext = Utility.GetLayerExtension<DGWMTSLayerExtension>(l);
+                var ext = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(l);
                 return ext == null ? false : ext.VisnavLayer;
             });
         }
@@ -679,14 +679,14 @@ namespace WeltaTo.ImageConnect.Services
             if (useSourcePackage)
             {
                 return await ogcWfsService.FetchCatalogItemsAsync(featureProfile, showRasterReturned, ConnectionSettingsViewModel.MaximumWFSFeatures,
-                    envelope, width, height, mosaicIdGuid: ConnectionSettingsViewModel.MosaicIdGuid,
-                    showPolygons: null,
+                    envelope, width, height, mosaicIdentifier: ConnectionSettingsViewModel.MosaicIdGuid,
+                    cuttobbox: null,
                     token: token).ConfigureAwait(continueOnCapturedContext:false);
             }
             else
             {
                 return await ogcWfsService.FetchCatalogItemsAsync(featureProfile, showRasterReturned, ConnectionSettingsViewModel.MaximumWFSFeatures,
-                    envelope, width, height, showPolygons:null, token:token).ConfigureAwait(continueOnCapturedContext:false);
+                    envelope, width, height, mosaicIdentifier:null, cuttobbox:null, token:token).ConfigureAwait(continueOnCapturedContext:false);
             }
         }
 
@@ -714,15 +714,15 @@ namespace WeltaTo.ImageConnect.Services
                 throw new Exception("Fetching source package but no source package ID specified.");
             }
 
-            return await ogcWfsService.FetchCatalogItemsAsync(ConnectionSettingsViewModel.FeatureProfileSourcePackage, mosaicIdGuid: ConnectionSettingsViewModel.MosaicIdGuid,
-                maxFeatures: null, envelope: null, width: null, height: null, showRasterReturned:null, showPolygons: null, token: token).ConfigureAwait(continueOnCapturedContext:false);
+            return await ogcWfsService.FetchCatalogItemsAsync(ConnectionSettingsViewModel.FeatureProfileSourcePackage, mosaicIdentifier: ConnectionSettingsViewModel.MosaicIdGuid,
+                maxFeatures: null, bbox: null, width: null, height: null, showRasterReturned:null, cuttobbox: null, token: token).ConfigureAwait(continueOnCapturedContext:false);
         }
 
         private async Task<IEnumerable<RPMFeature>> CreateFetchRpmPolygonsTask(string featureProfile, IEnvelope envelope, int width, int height,
             CancellationToken token)
         {                
-            return await ogcWfsService.FetchRPMPolygonsAsync(featureProfile, maxFeatures:10000, envelope:envelope, width:width, 
-                height:height, showRaster:null, token:token).ConfigureAwait(continueOnCapturedContext:false);
+            return await ogcWfsService.FetchRPMPolygonsAsync(featureProfile, maxFeatures:10000, bbox:envelope, width:width, 
+                height:height, cuttobbox:null, token:token).ConfigureAwait(continueOnCapturedContext:false);
         }
 
         private void RemoveBaseWMTSLayer()
@@ -757,12 +757,12 @@ namespace WeltaTo.ImageConnect.Services
         private void RemoveWmtsLayers()
         {
             var map = ArcMap.Document.FocusMap;
-            foreach (var layer in Utility.FindLayerByExension<DGWMTSLayerExtension>(map))
+            foreach (var layer in ArcGisUtility.Utility.FindLayerByExension<DGWMTSLayerExtension>(map))
             {
                 map.DeleteLayer(layer);
             }
 
-            foreach (var group in Utility.FindLayerByType<IGroupLayer>(map))
+            foreach (var group in ArcGisUtility.Utility.FindLayerByType<IGroupLayer>(map))
             {
                 if (group.Name == "Additional Imagery"
                     || group.Name == "Default Imagery")

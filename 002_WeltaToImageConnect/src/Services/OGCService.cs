@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using WeltaTo.ImageConnect.ViewModel;
+using WeltaTo.OGCUtility;
 using WeltaTo.OGCUtility.OGC;
 using log4net;
 using System.Collections.Concurrent;

@@ -1,6 +1,7 @@
 using WeltaTo.ImageConnect.Models;
 using WeltaTo.OGCUtility;
 using WeltaTo.OGCUtility.OGC;
+using Envelope = WeltaTo.OGCUtility.OGC.Envelope;
 using ESRI.ArcGIS.Geometry;
 using log4net;
 using System;
@@ -250,7 +251,7 @@ namespace WeltaTo.ImageConnect.Services
                 if (!string.IsNullOrEmpty(singleFt.DefaultCRS))
                 {
                     int EPSG = 0;
-                    found = URN.ExtractEpsg(singleFt.DefaultCRS, out EPSG);
+                    found = URN.ExtractEpsg(singleFt.DefaultCRS, ref EPSG);
                     SRIDdefault = EPSG;
                 }
             }

@@ -9,7 +9,7 @@ using System.Reflection;
 using WeltaTo.ImageConnect.View;
 using ESRI.ArcGIS.SystemUI;
 using ESRI.ArcGIS.Carto;
-using Extensions = WeltaTo.ArcGisUtility.Extensions;
+using ESRI.ArcGIS.esriSystem;
 
 namespace WeltaTo.ImageConnect.Services
 {

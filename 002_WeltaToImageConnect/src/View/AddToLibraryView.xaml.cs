@@ -35,6 +35,14 @@ namespace WeltaTo.ImageConnect.View
             this.Close();
         }
         /// <summary>
+        /// The name decides whether AddToLibraryCommand can run; its RelayCommand does not follow
+        /// CommandManager, so the Add button asks again each time the name reaches the view model.
+        /// </summary>
+        private void txtBoxName_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            ((AddtoLibraryViewModel)DataContext).AddToLibraryCommand.RaiseCanExecuteChanged();
+        }
+        /// <summary>
         /// AddtoLib Button click.
         /// </summary>
         private void AddtoLib_Btn_Click(object sender, RoutedEventArgs e)

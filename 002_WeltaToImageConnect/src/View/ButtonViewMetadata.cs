@@ -26,7 +26,7 @@ namespace WeltaTo.ImageConnect.View
 				IMxDocument mxDoc = (IMxDocument)ArcMap.Application.Document;
 				ILayer layer = mxDoc.SelectedLayer;
 
-				var layerExtension = Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
+				var layerExtension = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
 
 				// If this is one of our WMTS layers, we can retrieve standard metadata or VISNAV metadata...
 				if (layerExtension != null && layerExtension.CatalogFeature != null)

@@ -24,6 +24,8 @@ namespace WeltaTo.ImageConnect.View
         public ConnectionSettingsView()
         {
             InitializeComponent();
+            // The one ConnectionSettingsViewModel that SimpleIoc holds; the buttons read LogInChecked from it.
+            DataContext = new ViewModelLocator().ConnectionSettings;
 
             // Any string sent with this token closes the window, and the message text is ignored.
             Messenger.Default.Register<string>(this, NotificationTokens.CLOSE_CONNECTION_SETTINGS, (msg) => { this.Close(); });

@@ -7,7 +7,7 @@ using WeltaTo.ImageConnect.Services;
 using System.Windows;
 using System.Windows.Interop;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using ESRI.ArcGIS.Framework;
 using System.Windows.Forms;
 using ESRI.ArcGIS.ArcMapUI;

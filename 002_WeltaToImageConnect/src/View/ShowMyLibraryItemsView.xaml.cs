@@ -39,6 +39,7 @@ namespace WeltaTo.ImageConnect.View
         {
             // Perform binding
             this.InitializeComponent();
+            this.DataContext = SimpleIoc.Default.GetInstance<ShowMyLibraryItemsViewModel>();
         }
 
         /// <summary>

@@ -18,7 +18,6 @@ using GalaSoft.MvvmLight.Messaging;
 using WeltaTo.ImageConnect.Layers;
 using WeltaTo.ImageConnect.Services;
 using log4net;
-using Microsoft.Threading.Tasks;
 using WeltaTo.OGCUtility;
 using RestSharp;
 using System;
@@ -334,9 +333,9 @@ namespace WeltaTo.ImageConnect.ViewModel
                 {
                     // But only if the layer is added
                     ArcGisWfsLayer arcGisWfsLayer;
-                    foreach (ILayer rootLayer in Utility.EnumerateTOCLayers(ArcMap.Document.FocusMap))
+                    foreach (ILayer rootLayer in ArcGisUtility.Utility.EnumerateTOCLayers(ArcMap.Document.FocusMap))
                     {
-                        arcGisWfsLayer = Utility.GetLayerExtension<ArcGisWfsLayer>(rootLayer);
+                        arcGisWfsLayer = ArcGisUtility.Utility.GetLayerExtension<ArcGisWfsLayer>(rootLayer);
                         if (arcGisWfsLayer != null)
                         {
                             fetchIncluisionAreaItemsTask = layerApplicationService.FetchInclusionAreaItems(env, true, cancellationToken);
@@ -558,13 +557,13 @@ namespace WeltaTo.ImageConnect.ViewModel
 
             IMap map = ArcMap.Document.FocusMap;
 
-            IGroupLayer groupLayer = Utility.FindLayerByNameAndType<IGroupLayer>(map, AdditionalImagesGroupLayerName);
+            IGroupLayer groupLayer = ArcGisUtility.Utility.FindLayerByNameAndType<IGroupLayer>(map, AdditionalImagesGroupLayerName);
             if (groupLayer != null)
             {
                 map.DeleteLayer(groupLayer);
             }
 
-            groupLayer = Utility.FindLayerByNameAndType<IGroupLayer>(map, DefaultImagesGroupLayerName);
+            groupLayer = ArcGisUtility.Utility.FindLayerByNameAndType<IGroupLayer>(map, DefaultImagesGroupLayerName);
             if (groupLayer != null)
             {
                 map.DeleteLayer(groupLayer);
@@ -587,7 +586,7 @@ namespace WeltaTo.ImageConnect.ViewModel
         public void UpdateDefaultImageSelection(ILayer layer)
         {
             // Reset the selected default image
-            DGWMTSLayerExtension layerExtension = Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
+            DGWMTSLayerExtension layerExtension = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
             if (layerExtension != null && layerExtension.DefaultImagery)
             {
                 layerApplicationService.SetSelectedDefaultImageLayerId(layerExtension.CatalogFeature.FeatureId);
@@ -643,9 +642,9 @@ namespace WeltaTo.ImageConnect.ViewModel
 
             //  Also, collect the layers already in the group layer in a dictionary.  Note that they are guaranteed to be unique.  
             Dictionary<string, ILayer> currentLayersById = new Dictionary<string, ILayer>();
-            foreach (ILayer layer in Utility.EnumerateTOCLayers(map))
+            foreach (ILayer layer in ArcGisUtility.Utility.EnumerateTOCLayers(map))
             {
-                DGWMTSLayerExtension layerextension = Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
+                DGWMTSLayerExtension layerextension = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
                 if (layerextension != null && layerextension.DefaultImagery)
                 {
                     currentLayersById[layerextension.CatalogFeature.FeatureId] = layer;
@@ -754,7 +753,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             }
 
             FilterImagery filter = imageFilterWindow.ViewModel.Model;
-            string filterText = Utility.DumpObjectPropertiesToString(filter);
+            string filterText = ArcGisUtility.Utility.DumpObjectPropertiesToString(filter);
             string sensorText = " Sensors:" + String.Join("/", filter.Sensors.Select(sf => sf.Name + "=" + sf.FilterOnSensor));
             logger.Info("Updating additional imagery.  Filter:  " + filterText + sensorText);
 
@@ -764,7 +763,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             IMapLayers mapLayers = map as IMapLayers;
             IGroupLayer groupLayer = null;
             int layerCount = 0;
-            groupLayer = Utility.FindLayerByNameAndType<IGroupLayer>(map, AdditionalImagesGroupLayerName, ref groupLayer, ref layerCount);
+            groupLayer = ArcGisUtility.Utility.FindLayerByNameAndType<IGroupLayer>(map, AdditionalImagesGroupLayerName, ref groupLayer, ref layerCount);
 
             if (groupLayer == null && filter.ShowAdditionalImagery)
             {
@@ -789,10 +788,10 @@ namespace WeltaTo.ImageConnect.ViewModel
             HashSet<string> currentFeatureIds = new HashSet<string>(catalogItemsHidden.Select(cat => cat.id));
             bool deletedLayers = false;
 
-            List<ILayer> layers = Utility.EnumerateTOCLayers(map).ToList();
+            List<ILayer> layers = ArcGisUtility.Utility.EnumerateTOCLayers(map).ToList();
             foreach (ILayer layer in layers)
             {
-                DGWMTSLayerExtension layerextension = Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
+                DGWMTSLayerExtension layerextension = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
                 if (layerextension != null && layerextension.AdditionalImagery)
                 {
                     bool deleteLayer = false;
@@ -926,9 +925,9 @@ namespace WeltaTo.ImageConnect.ViewModel
 
             // Take count of items displayed
             int additionalImageryDisplayCount = 0;
-            foreach (ILayer layer in Utility.EnumerateTOCLayers(map))
+            foreach (ILayer layer in ArcGisUtility.Utility.EnumerateTOCLayers(map))
             {
-                DGWMTSLayerExtension layerextension = Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
+                DGWMTSLayerExtension layerextension = ArcGisUtility.Utility.GetLayerExtension<DGWMTSLayerExtension>(layer);
                 if (layerextension != null && layerextension.AdditionalImagery)
                 {
                     ++additionalImageryDisplayCount;

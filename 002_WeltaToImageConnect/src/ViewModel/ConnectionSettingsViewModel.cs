@@ -1,7 +1,6 @@
 using WeltaTo.ArcGisUtility;
 using WeltaTo.ImageConnect.Services;
 using WeltaTo.ImageConnect.View;
-using WeltaTo.ImageConnect.ViewModel.Common;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geometry;
@@ -10,7 +9,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using log4net;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -438,7 +437,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                     }
                     else
                     {
-                        map.SpatialReference = Utility.CreateSpatialReferenceBySRID(AddInEnvironment.DEFAULT_MAP_SRID);
+                        map.SpatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(AddInEnvironment.DEFAULT_MAP_SRID);
                     }
                 }
 

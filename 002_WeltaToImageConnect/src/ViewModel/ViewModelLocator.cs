@@ -1,6 +1,6 @@
 using WeltaTo.ImageConnect.Services;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace WeltaTo.ImageConnect.ViewModel
 {
