@@ -8,6 +8,7 @@
 //   delete-feature:<layer>:<oid> | stop-editing:save|discard | select-layer:<layer> | wait:<seconds> | set:<Setting>=<value>
 //   <shape>: xmin,ymin,xmax,ymax or x y,x y,x y,... (a ring), in the layer's coordinates.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.ComponentModel;
@@ -31,6 +32,7 @@ static class Program
     static readonly XNamespace Ns = "http://schemas.esri.com/Desktop/AddIns";
     static MxApplicationClass app;
     static Assembly addIn;
+    static Type[] types;
     static readonly List<Tuple<string, string, object>> declared = new List<Tuple<string, string, object>>(); // id, class, instance or failure
     static string lastState = "";
 
@@ -43,11 +45,11 @@ static class Program
         WinForms.Application.SetUnhandledExceptionMode(WinForms.UnhandledExceptionMode.CatchException);
         WinForms.Application.ThreadException += (s, e) => Console.WriteLine("  exception: " + Describe(e.Exception));
         AppDomain.CurrentDomain.UnhandledException += (s, e) => Console.WriteLine("  unhandled exception: " + Describe((Exception)e.ExceptionObject));
-        SynchronizationContext.SetSynchronizationContext(new WinForms.WindowsFormsSynchronizationContext());
+        SynchronizationContext.SetSynchronizationContext(new UiThread());
         // The user's part for message boxes and modal windows: report and close them.
         var closer = new WinForms.Timer { Interval = 1000 };
         closer.Tick += (s, e) => { foreach (var form in WinForms.Application.OpenForms.Cast<WinForms.Form>().ToList()) { Console.WriteLine("  shown: window \"" + form.Text + "\"" + MessageOf(form) + " (closed)"); form.Close(); } };
-        closer.Start();
+        try { WinForms.WindowsFormsSynchronizationContext.AutoInstall = false; closer.Start(); } catch (Exception e) { UiThread.WinForms = false; Console.WriteLine("no display (run under xvfb-run): " + e.Message); }
 
         Load(folder);
         lastState = State();
@@ -56,7 +58,7 @@ static class Program
             Console.WriteLine("> " + command);
             try { Run(command); }
             catch (Exception e) { Console.WriteLine("  exception: " + Describe(e)); }
-            WinForms.Application.DoEvents();
+            UiThread.Pump();
             string state = State();
             if (state != lastState) Console.WriteLine(Changes(lastState, state));
             lastState = state;
@@ -72,7 +74,6 @@ static class Program
         addIn = Assembly.LoadFrom(Path.Combine(folder, (string)addInElement.Attribute("library")));
         Console.WriteLine("Add-in " + config.Root.Element(Ns + "Name").Value + " " + config.Root.Element(Ns + "Version").Value + " from " + folder);
 
-        Type[] types;
         try { types = addIn.GetTypes(); }
         catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
         Type startup = types.First(t => t.GetCustomAttributes(typeof(StartupObjectAttribute), false).Any());
@@ -129,13 +130,14 @@ static class Program
                 return;
             case "wait":
                 var until = DateTime.Now.AddSeconds(double.Parse(arg, CultureInfo.InvariantCulture));
-                while (DateTime.Now < until) { WinForms.Application.DoEvents(); Thread.Sleep(50); }
+                while (DateTime.Now < until) { UiThread.Pump(); Thread.Sleep(50); }
                 return;
             case "set":
-                var settingsType = addIn.GetTypes().First(t => t.FullName.EndsWith(".Properties.Settings"));
+                var settingsType = types.First(t => t.FullName.EndsWith(".Properties.Settings"));
                 var settings = (ApplicationSettingsBase)settingsType.GetProperty("Default").GetValue(null);
                 string name = arg.Substring(0, arg.IndexOf('=')), value = arg.Substring(arg.IndexOf('=') + 1);
                 settings[name] = TypeDescriptor.GetConverter(settingsType.GetProperty(name).PropertyType).ConvertFromInvariantString(value);
+                Console.WriteLine("  " + name + " = " + settings[name]);
                 return;
             case "extent":
                 var c = arg.Split(',').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
@@ -267,5 +269,36 @@ static class Program
             catch (Exception inner) { if (Describe(inner).StartsWith("needs WPF")) return Describe(inner) + " (" + e.Message + ")"; }
         string at = (e.StackTrace ?? "").Split('\n').Select(s => s.Trim()).FirstOrDefault(s => s.Length > 0);
         return e.GetType().FullName + ": " + e.Message + (at == null ? "" : " [" + at + "]");
+    }
+
+    // The UI thread's message queue: what other threads post to it runs here, between and during commands.
+    class UiThread : SynchronizationContext
+    {
+        public static bool WinForms = true;
+        static readonly ConcurrentQueue<Tuple<SendOrPostCallback, object>> queue = new ConcurrentQueue<Tuple<SendOrPostCallback, object>>();
+        static readonly Thread main = Thread.CurrentThread;
+
+        public override void Post(SendOrPostCallback d, object state) { queue.Enqueue(Tuple.Create(d, state)); }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (Thread.CurrentThread == main) { d(state); return; }
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            Post(s => { try { d(s); } catch (Exception e) { error = e; } finally { done.Set(); } }, state);
+            done.Wait();
+            if (error != null) throw new TargetInvocationException(error);
+        }
+
+        public override SynchronizationContext CreateCopy() { return this; }
+
+        public static void Pump()
+        {
+            Tuple<SendOrPostCallback, object> item;
+            while (queue.TryDequeue(out item))
+                try { item.Item1(item.Item2); }
+                catch (Exception e) { Console.WriteLine("  exception: " + Describe(e)); }
+            if (WinForms) System.Windows.Forms.Application.DoEvents();
+        }
     }
 }

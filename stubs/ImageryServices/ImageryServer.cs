@@ -37,10 +37,10 @@ namespace ImageryServices
         /// <summary>Writes one line per request to the console when true.</summary>
         public bool Log { get; set; }
 
-        /// <summary>The data folder beside this assembly.</summary>
+        /// <summary>The data folder beside this assembly (its CodeBase: test runners load a shadow copy).</summary>
         public static string DefaultDataFolder
         {
-            get { return Path.Combine(Path.GetDirectoryName(typeof(ImageryServer).Assembly.Location), "data"); }
+            get { return Path.Combine(Path.GetDirectoryName(new Uri(typeof(ImageryServer).Assembly.CodeBase).LocalPath), "data"); }
         }
 
         /// <summary>Starts serving on 127.0.0.1:port (0 picks a free port) from dataFolder (null: DefaultDataFolder).</summary>

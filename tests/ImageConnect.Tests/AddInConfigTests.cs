@@ -33,12 +33,19 @@ namespace ImageConnect.Tests
             var assembly = Assembly.LoadFrom(Path.Combine(folder, (string)addIn.Attribute("library")));
             string ns = (string)addIn.Attribute("namespace");
 
+            // Under Mono the WPF views cannot load, so GetTypes lists only the types that can; the declared classes
+            // (buttons, AddinImpl classes, the extension) have no WPF base class and are among them.
+            Type[] types;
+            try { types = assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            var typeNames = new HashSet<string>(types.Select(t => t.FullName));
+
             var declared = addIn.Descendants().Where(e => e.Attribute("id") != null).ToList();
             Assert.NotEmpty(declared);
             foreach (var element in declared.Where(e => e.Attribute("class") != null))
             {
                 string cls = (string)element.Attribute("class");
-                Assert.True(assembly.GetType(ns + "." + cls, false) != null, "class not in assembly: " + cls);
+                Assert.True(typeNames.Contains(ns + "." + cls), "class not in assembly: " + cls);
             }
 
             var ids = new HashSet<string>(declared.Select(e => (string)e.Attribute("id")));
@@ -55,11 +62,7 @@ namespace ImageConnect.Tests
                 Assert.True(ids.Contains(id), "ThisAddIn.IDs." + p.Name + " not declared: " + id);
             }
 
-            // Under Mono the WPF views cannot load, so GetTypes lists only the types that can.
-            Type[] types;
-            try { types = assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-            Assert.Single(types.Where(t => t.GetCustomAttributes(false).Any(a => a.GetType().Name == "StartupObjectAttribute")));
+            Assert.Single(types, t => t.GetCustomAttributes(false).Any(a => a.GetType().Name == "StartupObjectAttribute"));
         }
     }
 }

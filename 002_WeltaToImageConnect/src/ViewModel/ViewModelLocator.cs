@@ -70,6 +70,8 @@ namespace WeltaTo.ImageConnect.ViewModel
         {
             Unregister();
             Register();
+            // The add-to-library buttons' messages need a receiver before anything asks for the view model.
+            SimpleIoc.Default.GetInstance<AddtoLibraryViewModel>();
         }
 
         /// <summary>
