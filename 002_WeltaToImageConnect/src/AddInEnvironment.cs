@@ -89,7 +89,8 @@ namespace WeltaTo.ImageConnect
                 return;
 
             tocListener = new TreeViewListen();
-            tocListener.TocSelectionChanged += (sender, args) => Locator.CatalogItems.UpdateDefaultImageSelection(args.Layer);
+            // Before login (and after logout) there is no footprint layer to show a selection in.
+            tocListener.TocSelectionChanged += (sender, args) => { if (Locator.ConnectionSettings.LogInChecked) Locator.CatalogItems.UpdateDefaultImageSelection(args.Layer); };
             try
             {
                 tocListener.SubclassTOC();

@@ -51,6 +51,13 @@ namespace WeltaTo.ImageConnect
 
 		private NativeMethods.WinProc newDisplayWndProc = null;
 
+		public TreeViewListen()
+		{
+			ArcMap.Events.NewDocument += TreeViewListenOnNewDocument;
+			ArcMap.Events.OpenDocument += TreeViewListenOnOpenDocument;
+			ArcMap.Events.CloseDocument += TreeViewListenOnCloseDocument;
+		}
+
 		/// <summary>
 		/// Events that will listen to ArcMap's IApplication events.
 		/// </summary>

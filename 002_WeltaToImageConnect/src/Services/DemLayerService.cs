@@ -184,10 +184,10 @@ namespace WeltaTo.ImageConnect.Services
                 IScreenDisplay screenDisplay = mxDocument.ActiveView.ScreenDisplay;
                 IPoint point = screenDisplay.DisplayTransformation.ToMapPoint(args.MouseX, args.MouseY);
 
-                // Get WGS84 coordinate
+                // Get Web Mercator coordinate (what DemCache.GetValue takes)
                 if (screenDisplay.DisplayTransformation.SpatialReference.FactoryCode != AddInEnvironment.DEFAULT_MAP_SRID)
                 {
-                    point = (point as IGeometry).Project((int)SRIDs.WGS84_CODE) as IPoint;
+                    point = (point as IGeometry).Project(AddInEnvironment.DEFAULT_MAP_SRID) as IPoint;
                 }
 
                 short demValue = 0;

@@ -42,7 +42,7 @@ namespace WeltaTo.ImageConnect.Services
 
       if (model == null)
       {
-        model = new DownloadDialogViewModel();
+        model = new DownloadDialogViewModel { Title = "Download default imagery" };
       }
       else
       {

@@ -844,7 +844,7 @@ namespace WeltaTo.ImageConnect.Services
                 }
                 catch (Exception exc)
                 {
-                    ExceptionDialog.DisplayDialog("Exception while loading source package", exc);
+                    AddInEnvironment.HandleICError("Exception while loading source package", exc);
                     // It is important to send this notification even if we fail otherwise the UI is stuck in busy state.
                     Messenger.Default.Send<string>(string.Empty, NotificationTokens.SOURCE_PACKAGE_FETCHED);
                     return;

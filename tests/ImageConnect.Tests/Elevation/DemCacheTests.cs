@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ESRI.ArcGIS.Carto;
 using ImageConnect.Tests.AddIn;
 using ImageryServices;
@@ -58,10 +59,10 @@ namespace ImageConnect.Tests.Elevation
         }
 
         [Fact]
-        public void ATileTheServerRefusesGivesNoValueAndIsNotKept()
+        public async Task ATileTheServerRefusesGivesNoValueAndIsNotKept()
         {
             Assert.NotNull(AddInSession.Application);
-            var refused = new WmsDemRequest(null, null, "no-such-account", AddInSession.Server.BaseUrl).Request(1707, 3109, 13, CancellationToken.None).Result;
+            var refused = await new WmsDemRequest(null, null, "no-such-account", AddInSession.Server.BaseUrl).Request(1707, 3109, 13, CancellationToken.None);
             Assert.True(refused.Error);
             Assert.Equal("Unknown or missing CONNECTID", refused.ErrorMessage);
 

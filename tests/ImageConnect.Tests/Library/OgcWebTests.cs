@@ -18,7 +18,7 @@ namespace ImageConnect.Tests.Library
         readonly ImageryServer server = new ImageryServer();
 
         // The data folder is passed: xunit runs a shadow copy of the stand-in, which has no data folder beside it.
-        public OgcWebTests() { server.Start(0, System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "data")); }
+        public OgcWebTests() { server.Start(0, null); }
         public void Dispose() { server.Stop(); }
 
         string Capabilities(string connectId)
