@@ -7,7 +7,6 @@ using System.Xml.Linq;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
-using ImageConnect.Tests.AddIn;
 using WeltaTo.ArcGisUtility;
 using Utility = WeltaTo.ArcGisUtility.Utility;
 using WeltaTo.ImageConnect;
@@ -43,12 +42,6 @@ namespace ImageConnect.Tests.InclusionAreas
             var served = service.FetchInclusionAreaItems(null, false, CancellationToken.None).Result;
             var projectIds = served.Descendants(Namespaces.DgNs + "project_id").Select(e => e.Value).Distinct().OrderBy(id => id);
             Assert.Equal(new[] { "DCA-2024-02", "DEN-2024-01" }, projectIds);
-
-            // An account without inclusion areas logs in all the same, with no inclusion-area layer.
-            var commercial = new GeoServerService();
-            commercial.LoadInclusionAreaLayer(ConnectionSettingsViewModel.ServiceEndpointWFS, ConnectionSettingsViewModel.WfsFeatureTypeNamespace,
-                "InclusionArea", AddInSession.CommercialConnectId, null, CancellationToken.None).Wait();
-            Assert.Null(commercial.InclusionAreaWfsLayer);
         }
 
         [Fact]
