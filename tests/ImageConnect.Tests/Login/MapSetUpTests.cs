@@ -22,6 +22,13 @@ namespace ImageConnect.Tests.Login
         const string BaseLayer = "WeltaTo Default Tiled Imagery (WMTS)", SourcePackageLayer = "WeltaTo Source Package Contents";
         const string Mosaic = "a374906c-be8a-4f01-97ae-16ead1849475";
 
+        // Each test starts from an empty focus map: other tests leave their layers in the shared session.
+        public MapSetUpTests()
+        {
+            IMap map = AddInSession.Application.MxDocument.FocusMap;
+            while (map.LayerCount > 0) map.DeleteLayer(map.Layer[0]);
+        }
+
         // A commercial login as ConnectionSettingsViewModel.LogIn makes it (its own path shows WPF dialogs): the view
         // models it asks SimpleIoc for, the three connections, then OnLoginSuccess's LOGGED_IN. Its last receiver, the
         // dialog's close on SOURCE_PACKAGE_FETCHED (CloseConnectionSettings: a Dispatcher call), cannot run here.
