@@ -1,8 +1,11 @@
+using System.Reflection;
 using System.Threading;
 using ESRI.ArcGIS.ArcMapUI;
+using ESRI.ArcGIS.Carto;
 using ImageryServices;
 using WeltaTo.ImageConnect.Internal;
 using WeltaTo.ImageConnect.Properties;
+using WeltaTo.ImageConnect.ViewModel;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,6 +41,15 @@ namespace ImageConnect.Tests.AddIn
                 application = new MxApplicationClass();
                 new AddInStartupObject().Load(application);
             }
+        }
+
+        // For a test that needs the session as a fresh login finds it: other tests leave their layers in the focus map,
+        // and LibraryLogin marks the connection view model logged in (its LogInChecked setter would log out through WPF).
+        public static void Reset()
+        {
+            IMap map = Application.MxDocument.FocusMap;
+            while (map.LayerCount > 0) map.DeleteLayer(map.Layer[0]);
+            typeof(ConnectionSettingsViewModel).GetField("logInChecked", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(new ViewModelLocator().ConnectionSettings, false);
         }
     }
 }

@@ -21,6 +21,9 @@ namespace ImageConnect.Tests.Browse
         const string Denver2023 = "814fd2f0-1cd1-4674-b992-946a6d29307e", DenverMosaic = "973b154b-3a2c-4f4e-a9fa-26c24220e084";
         const string Washington2024 = "c1450995-1f6b-4d17-92d7-e14ce4c479c6", DenverGe01 = "5b38b8b3-268f-4930-ba11-105ba04d097f";
 
+        // The default imagery group is filled from the focus map's layers: start from an empty map.
+        public BrowseImageryTests() { AddInSession.Reset(); }
+
         static IEnumerable<string> Ids(IEnumerable<CatalogFeature> features) { return features.Select(f => f.FeatureId).OrderBy(id => id); }
 
         [Fact]

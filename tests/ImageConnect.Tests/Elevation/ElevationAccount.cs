@@ -18,12 +18,14 @@ namespace ImageConnect.Tests.Elevation
             ConnectionSettingsViewModel.Password = password;
         }
 
+        // The condition's last answer: MouseAt's condition moves the mouse, and a second move may find the next tile loading.
         public static bool WaitFor(Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
-            while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(30))
+            bool met;
+            while (!(met = condition()) && clock.Elapsed < TimeSpan.FromSeconds(30))
                 Thread.Sleep(50);
-            return condition();
+            return met;
         }
     }
 }

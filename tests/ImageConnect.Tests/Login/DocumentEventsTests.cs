@@ -13,6 +13,9 @@ namespace ImageConnect.Tests.Login
     // WPF dialogs); closing the document deletes the tile and elevation caches. LogOut stops following them.
     public class DocumentEventsTests
     {
+        // Closing the document logs out through LogInChecked (WPF) if an earlier test left the view model marked logged in.
+        public DocumentEventsTests() { AddInSession.Reset(); }
+
         [Fact]
         public void ClosingTheDocumentDeletesTheCachesUntilLoggedOut()
         {

@@ -23,11 +23,7 @@ namespace ImageConnect.Tests.Login
         const string Mosaic = "a374906c-be8a-4f01-97ae-16ead1849475";
 
         // Each test starts from an empty focus map: other tests leave their layers in the shared session.
-        public MapSetUpTests()
-        {
-            IMap map = AddInSession.Application.MxDocument.FocusMap;
-            while (map.LayerCount > 0) map.DeleteLayer(map.Layer[0]);
-        }
+        public MapSetUpTests() { AddInSession.Reset(); }
 
         // A commercial login as ConnectionSettingsViewModel.LogIn makes it (its own path shows WPF dialogs): the view
         // models it asks SimpleIoc for, the three connections, then OnLoginSuccess's LOGGED_IN. Its last receiver, the
