@@ -117,7 +117,7 @@ namespace WeltaTo.ImageConnect
 
         public static void OpenShowMyLibraryItemsWindow()
         {
-            var view = new View.ShowMyLibraryItemsView { DataContext = Locator.ShowMyLibraryItems };
+            var view = new View.ShowMyLibraryItemsView();
             new System.Windows.Interop.WindowInteropHelper(view).Owner = new IntPtr(Application.hWnd);
             view.ShowDialog();
         }

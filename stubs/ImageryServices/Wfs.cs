@@ -79,18 +79,25 @@ namespace ImageryServices
                 throw new OgcException(400, "InvalidParameterValue", locator, "Only EPSG:4326 is served, not " + srsName);
         }
 
+        /// <summary>The account of the ConnectId parameter of a WFS or WMTS request; an OgcException when it is unknown or not authorized.</summary>
+        Account OgcAccount(Exchange x)
+        {
+            var account = FindAccount(x.Query["ConnectId"]);
+            if (account == null)
+                throw new OgcException(400, "InvalidParameterValue", "ConnectId", "Unknown or missing connect id");
+            if (!Authorized(account, x.Request))
+            {
+                x.Challenge();
+                throw new OgcException(401, "NoApplicableCode", "Authorization", "Basic credentials of this account are required");
+            }
+            return account;
+        }
+
         void Wfs(Exchange x)
         {
             try
             {
-                var account = FindAccount(x.Query["ConnectId"]);
-                if (account == null)
-                    throw new OgcException(400, "InvalidParameterValue", "ConnectId", "Unknown or missing connect id");
-                if (!Authorized(account, x.Request))
-                {
-                    x.Challenge();
-                    throw new OgcException(401, "NoApplicableCode", "Authorization", "Basic credentials of this account are required");
-                }
+                var account = OgcAccount(x);
                 if (x.Request.HttpMethod == "GET")
                 {
                     string service = x.Query["SERVICE"];

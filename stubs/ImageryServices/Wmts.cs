@@ -29,14 +29,7 @@ namespace ImageryServices
         {
             try
             {
-                var account = FindAccount(x.Query["ConnectId"]);
-                if (account == null)
-                    throw new OgcException(400, "InvalidParameterValue", "ConnectId", "Unknown or missing connect id");
-                if (!Authorized(account, x.Request))
-                {
-                    x.Challenge();
-                    throw new OgcException(401, "NoApplicableCode", "Authorization", "Basic credentials of this account are required");
-                }
+                var account = OgcAccount(x);
                 string service = x.Query["SERVICE"];
                 if (service != null && !service.Equals("WMTS", StringComparison.OrdinalIgnoreCase))
                     throw new OgcException(400, "InvalidParameterValue", "service", "This endpoint serves WMTS");
