@@ -465,8 +465,6 @@ namespace WeltaTo.ImageConnect.Layers
 
             // Start at the object level -- spatial reference and geometry definition is associated with the shape field
             Type sreft = typeof(SpatialReferenceEnvironmentClass);
-            // The factory is created through its ProgID with Activator, so the COM class is
-            // resolved at run time.
             ISpatialReferenceFactory2 sref = Activator.CreateInstance(sreft) as ISpatialReferenceFactory2;
 
             // Create a geometry definition to describe the shape field

@@ -122,7 +122,7 @@ namespace WeltaTo.ImageConnect.Services
           edgeAreas.Add(feature);
         }
       }
-      if (defaultFeatures.Count() == 0)
+      if (edgeAreas.Count == 0)
       {
         MessageBox.Show("No default imagery was found in the selected area.  Try selecting a smaller polygon because there is a limit on the size of an area that can be queried.");
         return;

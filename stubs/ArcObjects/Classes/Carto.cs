@@ -165,10 +165,19 @@ namespace ESRI.ArcGIS.Carto
             }
         }
 
+        /// <summary>An envelope given in another spatial reference is projected into the map's, as ArcMap does.</summary>
         public IEnvelope Extent
         {
             get { return Transformation.FittedBounds; }
-            set { Transformation.VisibleBounds = value; }
+            set
+            {
+                if (value.SpatialReference != null && SpatialReference != null && value.SpatialReference.FactoryCode != SpatialReference.FactoryCode)
+                {
+                    value = (IEnvelope)((IClone)value).Clone();
+                    value.Project(SpatialReference);
+                }
+                Transformation.VisibleBounds = value;
+            }
         }
 
         public void PartialRefresh(esriViewDrawPhase phase, object data, IEnvelope envelope) { }

@@ -82,6 +82,13 @@ namespace ImageConnect.Tests.Login
                 int images = 0;
                 while (cursor.NextFeature() != null) images++;
                 Assert.Equal(2, images);
+                // ZoomTo sets the view to the contents' geographic extent; the map shows it in its own Web Mercator.
+                var map = AddInSession.Application.MxDocument.FocusMap;
+                var extent = ((IActiveView)map).Extent;
+                var features = contents.AreaOfInterest;
+                features.Project(map.SpatialReference);
+                Assert.True(extent.XMin <= features.XMin && features.XMax <= extent.XMax && extent.YMin <= features.YMin && features.YMax <= extent.YMax,
+                    extent.XMin + " " + extent.YMin + " " + extent.XMax + " " + extent.YMax);
                 var layer = (IWMTSLayer)Layers(BaseLayer).Single();
                 Assert.Equal("Mapmaker_Profile_Vector", layer.Dimensions.GetProperty("featureProfile"));
                 Assert.Equal(Mosaic, layer.Dimensions.GetProperty("mosaicIdentifier"));
