@@ -10,7 +10,7 @@ namespace WeltaTo.ImageConnect
 				return string.Format("{0} B", bytes);
 			}
 
-			double kb = bytes / 1024;
+			double kb = bytes / 1024.0;
 			if (Math.Abs(kb) < 1024)
 			{
 				return string.Format("{0:F0} KB", kb);

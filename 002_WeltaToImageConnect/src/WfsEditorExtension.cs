@@ -229,7 +229,7 @@ namespace WeltaTo.ImageConnect
             for (IDataset dataset; (dataset = datasets.Next()) != null; )
             {
                 IFeatureClass fc = dataset as IFeatureClass;
-                if (fc != null)
+                if (fc != null && featureClassToWfsLayer.ContainsKey(fc))
                 {
                     FeatureClassEdits edits = new FeatureClassEdits();
                     IFIDSet inserts = dataChanges.get_ChangedIDs(dataset.Name, esriDifferenceType.esriDifferenceTypeInsert);
@@ -373,7 +373,7 @@ namespace WeltaTo.ImageConnect
                     
                     Boolean hasModifyDate = false;
                     // iterate through properties, deleting connect_id and create_date; updating modify_date
-                    foreach (XElement prop in wfsUpdate.Descendants(Namespaces.WfsNs + "Property"))
+                    foreach (XElement prop in wfsUpdate.Descendants(Namespaces.WfsNs + "Property").ToList())
                     {
                         var valueRef = prop.Descendants(Namespaces.WfsNs + "ValueReference").FirstOrDefault();
                         var value = prop.Descendants(Namespaces.WfsNs + "Value").FirstOrDefault();
@@ -417,8 +417,9 @@ namespace WeltaTo.ImageConnect
                 Task firstToComplete = TaskEx.WhenAny(timeoutTask, transactionTask).Result;
                 if (firstToComplete == timeoutTask)
                 {
+                    timeoutSource.Cancel();
                     MessageBox.Show("WFS transaction timed out!  Your changes may not have been saved to WFS!", "Error");
-                    return;
+                    continue;
                 }
 
                 object resultObject = transactionTask.Result;

@@ -3,7 +3,7 @@
 // runs in Jint.
 namespace Microsoft.ClearScript.Windows
 {
-    public class JScriptEngine
+    public class JScriptEngine : System.IDisposable
     {
         private readonly Jint.Engine engine = new Jint.Engine();
 
@@ -20,6 +20,11 @@ namespace Microsoft.ClearScript.Windows
         public object Evaluate(string code)
         {
             return engine.Evaluate(code).ToObject();
+        }
+
+        public void Dispose()
+        {
+            engine.Dispose();
         }
     }
 }

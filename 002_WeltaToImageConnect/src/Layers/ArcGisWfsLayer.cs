@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using ESRI.ArcGIS.Geodatabase;
@@ -289,12 +290,12 @@ namespace WeltaTo.ImageConnect.Layers
             }
             else if (value is Double)
             {
-                element.Add(((Double)value).ToString("R"));
+                element.Add(((Double)value).ToString("R", CultureInfo.InvariantCulture));
                 return;
             }
             else if (value is float)
             {
-                element.Add(((float)value).ToString("R"));
+                element.Add(((float)value).ToString("R", CultureInfo.InvariantCulture));
                 return;
             }
             else if (value is Guid)

@@ -121,7 +121,7 @@ namespace WeltaTo.ImageConnect.Layers
                 // Except removes ids already stored by earlier calls and yields each id once. For
                 // example, with A and B stored and A and C incoming, only C remains.
                 IList<string> newIds = catalogItems.Select(i => i.FeatureId).Except(this.catalogItemsIds).ToList();
-                var newItems = catalogItems.Where(i => newIds.Contains(i.FeatureId)).ToList();
+                var newItems = catalogItems.Where(i => newIds.Contains(i.FeatureId)).GroupBy(i => i.FeatureId).Select(g => g.First()).ToList();
                 foreach (var catalogItem in newItems)
                 {
                     // CreateFeature makes a new row in the feature class, MapItemToGDB fills its

@@ -211,6 +211,7 @@ namespace WeltaTo.ImageConnect.Layers
             layerFile.New(lyrFile);
             layerFile.ReplaceContents(layer);
             layerFile.Save();
+            layerFile.Close();
             return true;
         }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 
 namespace WeltaTo.ImageConnect.Models
@@ -19,7 +20,7 @@ namespace WeltaTo.ImageConnect.Models
 
         public override string ToString()
         {
-            return string.Join(",", this.LLX, this.LLY, this.URX, this.URY);
+            return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", this.LLX, this.LLY, this.URX, this.URY);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 
@@ -22,10 +23,10 @@ namespace WeltaTo.ImageConnect.Models
                 string[] bboxparts = value.Split(',');
                 this.BBoxObj =
                     new Models.BBox(
-                        System.Convert.ToDouble(bboxparts[0]),
-                        System.Convert.ToDouble(bboxparts[1]),
-                        System.Convert.ToDouble(bboxparts[2]),
-                        System.Convert.ToDouble(bboxparts[3])
+                        System.Convert.ToDouble(bboxparts[0], CultureInfo.InvariantCulture),
+                        System.Convert.ToDouble(bboxparts[1], CultureInfo.InvariantCulture),
+                        System.Convert.ToDouble(bboxparts[2], CultureInfo.InvariantCulture),
+                        System.Convert.ToDouble(bboxparts[3], CultureInfo.InvariantCulture)
                     );
             }
         }

@@ -61,9 +61,10 @@ namespace WeltaTo.ImageConnect.Services
                 try
                 {
                     MapListenEventArgs args = null;
+                    MapListenEventArgs next;
 
                     // flush to last event in queue
-                    do { } while (mapListenQueue.TryTake(out args));
+                    while (mapListenQueue.TryTake(out next)) { args = next; }
 
                     // if there were none, wait for one
                     if (args == null)
@@ -73,8 +74,9 @@ namespace WeltaTo.ImageConnect.Services
 
                     helper.InvokeMethod(() => MapMouseMoved(null, args));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    logger.Error("Error while handling a mouse move", ex);
                 }
             }
         }

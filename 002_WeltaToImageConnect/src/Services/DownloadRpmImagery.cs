@@ -104,6 +104,7 @@ namespace WeltaTo.ImageConnect.Services
             ILayerFile layerFile = new LayerFileClass();
             layerFile.Open(lyrFileName);
             ArcMap.Document.AddLayer(layerFile.Layer);
+            layerFile.Close();
           }
           else
           {

@@ -24,6 +24,11 @@ namespace WeltaTo.ImageConnect.Services
         : base(message)
     {
     }
+
+    public LibraryServiceException(string message, Exception innerException)
+        : base(message, innerException)
+    {
+    }
   }
 
   /// <summary>
@@ -127,6 +132,8 @@ namespace WeltaTo.ImageConnect.Services
         HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, requestUrl);
         var res = httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead);
         var response = res.Result;
+        // An error status (not found, server error) is thrown before the target file is created.
+        response.EnsureSuccessStatusCode();
 
         var responseTask = response.Content.ReadAsStreamAsync();
 
@@ -136,6 +143,7 @@ namespace WeltaTo.ImageConnect.Services
         }
         long totalBytesRead = 0;
         bool cancelled = false;
+        using (response)
         using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
         using (var writer = new BinaryWriter(stream))
         {
@@ -198,8 +206,7 @@ namespace WeltaTo.ImageConnect.Services
       }
       else
       {
-        client.Authenticator = new HttpBasicAuthenticator(null,
-                                                          null);
+        client.Authenticator = null;
       }
     }
 
@@ -324,7 +331,7 @@ namespace WeltaTo.ImageConnect.Services
       else if (resp.ErrorException != null)
       {
         IList<Exception> exceptions = new List<Exception>();
-        exceptions.Add(new LibraryServiceException(resp.Content));
+        exceptions.Add(new LibraryServiceException(resp.ErrorMessage, resp.ErrorException));
         tcs.TrySetException(exceptions);
       }
       else if (resp.ErrorMessage != null && resp.ErrorMessage != String.Empty)
@@ -405,7 +412,6 @@ namespace WeltaTo.ImageConnect.Services
     {
       var engine = new JScriptEngine();
 
-      engine = new JScriptEngine();
       engine.Execute(Resource.json2);
       engine.Execute(Resource.FixEVLibraryJSON);
 
@@ -426,6 +432,7 @@ catch(exp) {
 ";
 
       engine.Evaluate(str);
+      engine.Dispose();
       return scriptInfo.EVLibraryJsonFixed ?? json;
     }
     #endregion Private Methods

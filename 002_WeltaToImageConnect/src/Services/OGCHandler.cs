@@ -45,9 +45,10 @@ namespace WeltaTo.ImageConnect.Services
 					byte[] buffer = encoding.GetBytes(request.Body);
 					webRequest.ContentLength = buffer.Length;
 					webRequest.ContentType = "text/xml;charset=utf-8";
-					Stream requestStream = webRequest.GetRequestStream();
-					requestStream.Write(buffer, 0, buffer.Length);
-					requestStream.Close();
+					using (Stream requestStream = webRequest.GetRequestStream())
+					{
+						requestStream.Write(buffer, 0, buffer.Length);
+					}
 				}
 
 				OGCHandlerArgs args = new OGCHandlerArgs();

@@ -91,7 +91,7 @@ namespace WeltaTo.ImageConnect.Services
             else if (resp.ErrorException != null)
             {
                 IList<Exception> err = new List<Exception>();
-                err.Add(new RestCatalogServiceException(resp.Content));
+                err.Add(new RestCatalogServiceException(resp.ErrorMessage, resp.ErrorException));
                 tcs.TrySetException(err);
             }
             else if (resp.ErrorMessage != null && resp.ErrorMessage != string.Empty)
@@ -136,6 +136,11 @@ namespace WeltaTo.ImageConnect.Services
     {
         public RestCatalogServiceException(string message)
             : base(message)
+        {
+        }
+
+        public RestCatalogServiceException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
     }

@@ -31,6 +31,7 @@ namespace WeltaTo.ImageConnect.Services
             var completedTask = await Task.WhenAny(inclusionAreaTask, timeout);
             if (completedTask == timeout)
             {
+                cts.Cancel();
                 MessageBox.Show(errorMessage, errorMessageTitle);
                 return;
             }

@@ -46,7 +46,7 @@ namespace WeltaTo.ImageConnect.View
             {
                 // The "/select," switch followed by a path opens the containing folder with that
                 // file highlighted.
-                Process.Start("explorer.exe", "/select," + dataContext.DownloadFilename);
+                Process.Start("explorer.exe", "/select,\"" + dataContext.DownloadFilename + "\"");
             }
         }
 

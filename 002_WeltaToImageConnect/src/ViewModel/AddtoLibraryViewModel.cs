@@ -137,6 +137,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 }
                 else if (NonRPFSelected == false)
                 {
+                    Resolution = (Resolution)settings.LibraryResolution;
                     TileSize = TileSize.ts8192;
                     Compression = Compression.Zip;
                     NonRPFSelected = true;
@@ -161,6 +162,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             {
                 if (requestOptions.Resolution == value) { return; }
                 requestOptions.Resolution = value;
+                RaisePropertyChanged("Resolution");
             }
         }
         public TileSize TileSize

@@ -477,6 +477,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                     if (firstFinished == delayTask)
                     {
                         logger.Info("Delay task finished first");
+                        cts.Cancel();
                         throw new Exception("Accessing WFS services timed out");
                     }
 

@@ -243,6 +243,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 {
                     Model.FromDate = value;
                     CallPropertyChanged("FromDate");
+                    CallPropertyChanged("ToDate");
                 }
             }
         }

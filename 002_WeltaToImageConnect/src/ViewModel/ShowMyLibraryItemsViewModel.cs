@@ -185,7 +185,7 @@ namespace WeltaTo.ImageConnect.ViewModel
       // Determine if the tasks errored.
       if (theTasks.Any(t => t.IsFaulted))
       {
-        UponDeleteLibraryItemError();
+        UponDeleteLibraryItemError(theTasks.First(t => t.IsFaulted).Exception);
         return;
       }
 
@@ -193,11 +193,13 @@ namespace WeltaTo.ImageConnect.ViewModel
     }
 
     /// <summary>
-    /// Error handler of delete library item faulted.
+    /// Error handler of delete library item faulted: reports the error on the UI thread.
     /// </summary>
-    private void UponDeleteLibraryItemError()
+    private void UponDeleteLibraryItemError(AggregateException error)
     {
       IsBusy = false;
+      Task.Factory.StartNew(() => AddInEnvironment.HandleICError("Error deleting library item.", error.InnerException),
+          System.Threading.CancellationToken.None, TaskCreationOptions.None, ConnectionSettingsViewModel.UITaskScheduler);
     }
 
     /// <summary>
@@ -389,6 +391,7 @@ namespace WeltaTo.ImageConnect.ViewModel
     public void DownloadLibraryItem(int requestId, string filePath, IDownloadProgress progress, int? requestItemId)
     {
       Task t = libraryService.DownloadLibraryItemAsync(requestId, filePath, progress, requestItemId);
+      Task.WaitAny(t);
 
       // Throws an exception if there was an error; the caller will handle this.
       if (t.IsFaulted)
@@ -474,6 +477,7 @@ namespace WeltaTo.ImageConnect.ViewModel
       set
       {
         this._title = value;
+        NotifyPropertyChange("Title");
       }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Reflection;
@@ -302,6 +303,9 @@ namespace WeltaTo.ImageConnect.WmsDem
                     return false;
                 }
                 using (var stream = new FileStream(imageFileName, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+                    if (stream.Length < 131072) {
+                        return false; // cut short, e.g. by an interrupted write: fetched and written again
+                    }
                     byte[] bytes = new byte[131072];
                     stream.Read(bytes, 0, 131072);
                     var dem = new short[65536];
@@ -338,7 +342,7 @@ namespace WeltaTo.ImageConnect.WmsDem
             var imageFileName = baseName + ".bil";
             var headerFileName = baseName + ".hdr";
 
-            if (File.Exists(imageFileName)) {
+            if (File.Exists(imageFileName) && new FileInfo(imageFileName).Length >= 131072) {
                 return true;
             }
 
@@ -370,10 +374,10 @@ namespace WeltaTo.ImageConnect.WmsDem
                         writer.WriteLine("pixeltype signedint");
                         writer.WriteLine("byteorder I");
                         writer.WriteLine("layout bil");
-                        writer.WriteLine("ulxmap {0:R}", mercatorX + groundResolution / 2.0);
-                        writer.WriteLine("ulymap {0:R}", mercatorY - groundResolution / 2.0);
-                        writer.WriteLine("xdim {0:R}", groundResolution);
-                        writer.WriteLine("ydim {0:R}", groundResolution);
+                        writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "ulxmap {0:R}", mercatorX + groundResolution / 2.0));
+                        writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "ulymap {0:R}", mercatorY - groundResolution / 2.0));
+                        writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "xdim {0:R}", groundResolution));
+                        writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "ydim {0:R}", groundResolution));
                     }
                 }
                 return true;

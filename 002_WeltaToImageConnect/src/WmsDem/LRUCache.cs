@@ -47,6 +47,11 @@ namespace WeltaTo.ImageConnect.WmsDem {
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void Add (string key, V val)
         {
+            // A key already cached gives up its old node, which would otherwise be counted and evicted with the new one
+            var oldNode = this.QuadTree.Get(key);
+            if(oldNode != null) {
+                lruList.Remove(oldNode);
+            }
             if(lruList.Count >= this.capacity) {
                 RemoveOldest();
             }

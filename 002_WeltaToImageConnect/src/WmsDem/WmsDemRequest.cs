@@ -2,6 +2,7 @@ namespace WeltaTo.ImageConnect.WmsDem
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Net.Http;
     using System.Net.Http.Headers;
@@ -116,7 +117,7 @@ namespace WeltaTo.ImageConnect.WmsDem
             result.MaxMercatorY = HalfEarthCircumferenceMeters - (tileY * resolution);
             result.MinMercatorY = result.MaxMercatorY - resolution;
 
-            var bboxKvp = string.Format("BBOX={0:R},{1:R},{2:R},{3:R}", result.MinMercatorX, result.MinMercatorY, result.MaxMercatorX, result.MaxMercatorY);
+            var bboxKvp = string.Format(CultureInfo.InvariantCulture, "BBOX={0:R},{1:R},{2:R},{3:R}", result.MinMercatorX, result.MinMercatorY, result.MaxMercatorX, result.MaxMercatorY);
             var queryParameters = new List<string>()
                                       {
                                           "SERVICE=WMS", 
@@ -149,7 +150,7 @@ namespace WeltaTo.ImageConnect.WmsDem
                     result.Error = true;
                 }
 
-                var responseContentType = apiResponse.Content.Headers.ContentType.MediaType;
+                var responseContentType = apiResponse.Content.Headers.ContentType == null ? "" : apiResponse.Content.Headers.ContentType.MediaType;
                 if (responseContentType != "image/bil")
                 {
                     result.Error = true;

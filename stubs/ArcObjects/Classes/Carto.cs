@@ -391,6 +391,8 @@ namespace ESRI.ArcGIS.Carto
 
         public void ReplaceContents(ILayer Layer) { this.Layer = Layer; }
 
+        public void Close() { path = null; }
+
         public void Save()
         {
             var featureLayer = Layer as IFeatureLayer;

@@ -165,6 +165,7 @@ Namespace ESRI.ArcGIS.Carto
         Sub [New](Filename As String)
         Sub ReplaceContents(Layer As ILayer)
         Sub Save()
+        Sub Close()
     End Interface
 
     <ComImport, Guid("80F4731C-7C29-4881-8CCE-6663C5DB7BEC"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>

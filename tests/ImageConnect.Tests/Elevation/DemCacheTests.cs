@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -72,6 +73,21 @@ namespace ImageConnect.Tests.Elevation
             short value = 0;
             Assert.False(cache.GetValue(X, Y, ref value));
             Assert.Empty(CachedFiles(".bil"));
+        }
+
+        [Fact]
+        public async Task ATileRequestedOnACommaDecimalMachineIsServed()
+        {
+            Assert.NotNull(AddInSession.Application);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Task<DemTile> request;
+            try { request = new WmsDemRequest(null, null, AddInSession.CommercialConnectId, AddInSession.Server.BaseUrl).Request(1707, 3109, 13, CancellationToken.None); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
+            var tile = await request;
+            Assert.False(tile.Error, tile.ErrorMessage);
+            Assert.Equal(Terrain.ElevationAtMercator(X, Y), tile.Dem[50 * 256 + 100]);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geometry;
 using GalaSoft.MvvmLight.Ioc;
@@ -107,13 +109,18 @@ namespace ImageConnect.Tests.MyLibrary
             vm.Name = new string('a', 50);
             Assert.False(vm.AddToLibraryCommand.CanExecute(null));
             vm.Name = "Denver order " + Guid.NewGuid().ToString("N");
+            vm.Format = Format.RPF_1;
             vm.Format = Format.JPEG;
             Assert.True(vm.AddToLibraryCommand.CanExecute(null));
-            // Runs the order, then fails only at the success window (WPF is not here).
-            Record.Exception(() => vm.AddToLibraryCommand.Execute(null));
+            // Runs the order (on a comma-decimal machine), then fails only at the success window (WPF is not here).
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { Record.Exception(() => vm.AddToLibraryCommand.Execute(null)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             var order = service.GetStatusAllLibraryRequestsAsync().Result.JsonResult.data.libraryRequests[0].LibraryRequest.Single(o => o.name == vm.Name);
             Assert.Contains("bbox=-105.08,39.655,-104.88,39.835;", order.requestOptions);
+            Assert.Contains(";resolution=0;", order.requestOptions);
             Assert.Equal(Inside1 + ".jpg", order.requestItems.Single().LibraryRequestItem.Single().name);
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using GalaSoft.MvvmLight.Ioc;
 using ImageConnect.Tests.AddIn;
 using WeltaTo.ImageConnect.Models;
@@ -122,6 +123,19 @@ namespace ImageConnect.Tests.MyLibrary
             Assert.False(File.Exists(file));
             Assert.InRange(progress.TotalBytesRead, 1, (1 << 20) - 1);
             Assert.Equal(1, progress.CancelsCompleted);
+            Assert.False(progress.Done);
+        }
+
+        [Fact]
+        public void Download_AnsweredWithAnErrorStatus_ThrowsAndWritesNoFile()
+        {
+            Library();
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tar");
+            var progress = new Progress();
+
+            Assert.Throws<HttpRequestException>(() => MyLibrary().DownloadLibraryItem(1, file, progress, null));
+
+            Assert.False(File.Exists(file));
             Assert.False(progress.Done);
         }
 
