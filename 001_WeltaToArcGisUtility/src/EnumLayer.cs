@@ -20,7 +20,7 @@ namespace WeltaTo.ArcGisUtility
         public ILayer Next()
         {
             if (this.index < this.layers.Count) return this.layers[this.index++];
-            throw new Exception();
+            return null;
         }
 
         public void Reset()

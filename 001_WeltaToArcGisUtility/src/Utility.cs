@@ -504,10 +504,11 @@ namespace WeltaTo.ArcGisUtility
                     null);
             }
 
-            //  Get all the properties of the class so we can write them out more easily to the
-            //  feature class.
+            //  Get all the properties of the class, less the ignored ones, so we can write them out
+            //  more easily to the feature class.
             PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Public |
-                BindingFlags.Instance);
+                BindingFlags.Instance).Where(prop => ignoreFieldNames == null ||
+                !ignoreFieldNames.Contains(prop.Name, StringComparer.OrdinalIgnoreCase)).ToArray();
 
             int fcOidField = fc.Fields.FindField(fc.OIDFieldName);
             int fcShapeField = fc.Fields.FindField(shapeField.Name);
@@ -810,12 +811,15 @@ namespace WeltaTo.ArcGisUtility
 
                         if (interfacePtr != IntPtr.Zero)
                         {
+                            Marshal.Release(interfacePtr);
                             //  Return the discovered type.
                             yield return type;
                         }
                     }
                 }
             }
+
+            Marshal.Release(unknown);
         }
 
         /// <summary>

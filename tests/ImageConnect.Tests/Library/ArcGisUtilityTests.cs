@@ -20,6 +20,7 @@ namespace ImageConnect.Tests.Library
             public string Note { get; set; }
             public string Label { get; set; }
             public IPolygon Outline { get; set; }
+            public IPolygon Footprint { get; set; }
         }
 
         static IPolygon Square(double lon, double lat)
@@ -36,10 +37,10 @@ namespace ImageConnect.Tests.Library
             var sr = Utility.CreateSpatialReferenceBySRID(3857);
             var scenes = new[]
             {
-                new Scene { Name = "A", Revision = 2, CloudCover = 0.25, Note = "left out", Label = "first", Outline = Square(10, 0) },
+                new Scene { Name = "A", Revision = 2, CloudCover = 0.25, Note = "left out", Label = "first", Outline = Square(10, 0), Footprint = Square(50, 50) },
                 new Scene { Name = "B", Revision = 5, CloudCover = 0.5, Label = "second", Outline = Square(-77, 38) },
             };
-            var ignore = new[] { "Note" };
+            var ignore = new[] { "Note", "Footprint" };
             var mapping = new Dictionary<string, string> { { "Label", "LABEL_TXT" } };
 
             var fc = Utility.SaveObjectsToFeatureClass(workspace, null, "Scenes", sr, ignore, mapping, scenes, null);
@@ -83,6 +84,9 @@ namespace ImageConnect.Tests.Library
             Assert.Equal(new ILayer[] { roads, tiles, images }, Utility.EnumerateTOCLayers(map));
             Assert.Equal(new ILayer[] { roads, group, inner, tiles, images }, map.FindLayerByType<ILayer>());
             Assert.Equal(new IFeatureLayer[] { roads, images }, map.FindLayerByType<IFeatureLayer>());
+            var layers = new EnumLayer(new ILayer[] { roads });
+            Assert.Same(roads, layers.Next());
+            Assert.Null(layers.Next());
             Assert.True(Utility.MapHasLayer(map, tiles));
             Assert.False(Utility.MapHasLayer(map, new FeatureLayerClass { Name = "Roads" }));
             Assert.True(Utility.MapHasLayer(map, "images"));
