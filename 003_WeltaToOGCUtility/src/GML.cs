@@ -9,6 +9,8 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;
@@ -100,22 +102,22 @@ namespace WeltaTo.OGCUtility
 
             foreach (XElement ring in extOrInt.Elements(LinearRingElement))
             {
-                // srsDimension is read from the LinearRing only. An absent or non-integer value
-                // means 2, while an integer below 2, such as "1", makes ParsePosListString throw
-                // ArgumentOutOfRangeException. GeometryToGml puts the attribute on Polygon, so its
-                // output is read with the default of 2.
-                int dimension = 2;
-                XAttribute dimensionAttr = ring.Attribute(SrsDimension);
-                if (dimensionAttr != null)
-                {
-                    if (!int.TryParse(dimensionAttr.Value, out dimension))
-                        dimension = 2; // on error we just stick with 2
-                }
-
                 // Only the first posList child of the ring is used.
                 XElement posList = ring.Element(PosListElement);
                 if (posList == null)
                     throw new Exception("Found linearRing element without posList child element");
+
+                // srsDimension is taken from the nearest of the posList, the LinearRing and the
+                // elements around it (GeometryToGml puts it on Polygon or MultiSurface). An absent
+                // or non-integer value means 2, while an integer below 2, such as "1", makes
+                // ParsePosListString throw ArgumentOutOfRangeException.
+                int dimension = 2;
+                XAttribute dimensionAttr = posList.AncestorsAndSelf().Attributes(SrsDimension).FirstOrDefault();
+                if (dimensionAttr != null)
+                {
+                    if (!int.TryParse(dimensionAttr.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out dimension))
+                        dimension = 2; // on error we just stick with 2
+                }
 
                 WKSPoint[] points = ParsePosListString(posList.Value, dimension);
 
@@ -129,7 +131,7 @@ namespace WeltaTo.OGCUtility
         }
 
         /// <summary>
-        /// Convert a utf-8 string List of space delimited values to Wkspoint array.  GML posList elements
+        /// Convert a utf-8 string List of white space delimited values to Wkspoint array.  GML posList elements
         /// hold a list of points comprising a ring.  All values in the list are doubles, with in each coordinate
         /// pair being interpreted as Latitude, Longitude (a.k.a. y,x).
         /// 
@@ -137,7 +139,7 @@ namespace WeltaTo.OGCUtility
         /// 
         ///     "41.46797 -89.65459  41.46856 -89.65323  41.46598 -89.65195  41.46538 -89.65318  41.46797 -89.65459"
         /// 
-        /// The srsDimension attribute of the linearRing specifies how many values in the list correspond to one
+        /// The srsDimension attribute of the posList, linearRing or polygon specifies how many values in the list correspond to one
         /// coordinate pair.  For example, a third value that is always zero would likely indicate a srsDimension
         /// value of 3 which corresponds to a z value in WGS84.
         /// </summary>
@@ -149,8 +151,8 @@ namespace WeltaTo.OGCUtility
             if (dimension < 2)
                 throw new ArgumentOutOfRangeException("dimension", "dimension must be an integer >= 2");
 
-            // Split the string by space character
-            string[] tokens = posList.Split(new Char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+            // Split the string on white space (spaces, tabs and line breaks)
+            string[] tokens = posList.Split((Char[])null, StringSplitOptions.RemoveEmptyEntries);
 
             // Catch the case where the string is empty
             if (tokens.Length == 1 && tokens[0] == "")
@@ -160,7 +162,7 @@ namespace WeltaTo.OGCUtility
             if (tokens.Length % dimension != 0)
                 throw new Exception(String.Format("posList has {0} tokens which is not evenly divisible by the dimension {1}", tokens.Length, dimension));
 
-            // Empty or all-space input gives no tokens, so zero points and an empty array.
+            // Empty or all-white-space input gives no tokens, so zero points and an empty array.
             int numPoints = tokens.Length / dimension;
             WKSPoint[] points = new WKSPoint[numPoints];
 
@@ -245,7 +247,7 @@ namespace WeltaTo.OGCUtility
             double value;
             // The reported index is the token position in the whole list, not the point number.
             // For dimension 2, index 5 is the X of the third point.
-            if (!double.TryParse(tokens[index], out value))
+            if (!double.TryParse(tokens[index], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 throw new Exception("Invalid value \"" + tokens[index] + "\" in posList at index " + index);
             }

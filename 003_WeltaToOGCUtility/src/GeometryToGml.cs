@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -114,7 +115,7 @@ namespace WeltaTo.OGCUtility
                 // Y is written before X, so a point at X -89.65459, Y 41.46797 becomes "41.46797
                 // -89.65459". The "R" round-trip format keeps enough digits for each value to
                 // parse back to the same double.
-                posBuilder.Append(String.Format("{0:R} {1:R}", point.Y, point.X));
+                posBuilder.Append(String.Format(CultureInfo.InvariantCulture, "{0:R} {1:R}", point.Y, point.X));
             }
 
             return new XElement(GML.PosListElement, posBuilder.ToString());

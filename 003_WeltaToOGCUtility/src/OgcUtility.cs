@@ -76,7 +76,7 @@ namespace WeltaTo.OGCUtility
             {
                 query = query.Substring(1);
             }
-            List<string> queryParams = query.Split('&').ToList();
+            List<string> queryParams = query.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             // Unmatched pairs are collected here and added after the loop. Existing parameters
             // keep their positions, and new ones follow in the order they were given.

@@ -123,7 +123,7 @@ namespace WeltaTo.OGCUtility
 					catch (Exception exp)
 					{
 						var errorMessage = "Exception making web request:  " + url + Environment.NewLine + GenerateExceptionMessage(exp);
-						throw new Exception(errorMessage);
+						throw new Exception(errorMessage, exp);
 					}
 				}
 				else

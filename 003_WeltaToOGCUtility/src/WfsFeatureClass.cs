@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -72,7 +73,16 @@ namespace WeltaTo.OGCUtility
             {
                 PropertyInfo idProp;
                 if (props.TryGetValue(gmlIdAttName, out idProp))
-                    idProp.SetValue(output, id.Value, null);
+                {
+                    try
+                    {
+                        idProp.SetValue(output, Convert.ChangeType(id.Value, Nullable.GetUnderlyingType(idProp.PropertyType) ?? idProp.PropertyType, CultureInfo.InvariantCulture), null);
+                    }
+                    catch (Exception)
+                    {
+                        CountConversionError(gmlIdAttName);
+                    }
+                }
             }
             foreach (var elem in featureElement.Elements())
             {
@@ -108,7 +118,7 @@ namespace WeltaTo.OGCUtility
                     {
                         try
                         {
-                            prop.SetValue(output, Convert.ChangeType(elem.Value, prop.PropertyType), null);
+                            prop.SetValue(output, Convert.ChangeType(elem.Value, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType, CultureInfo.InvariantCulture), null);
                         }
                         catch (Exception ) 
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -155,6 +156,8 @@ namespace WeltaTo.OGCUtility
             }
             
             OgcWebResponse response = await OgcWeb.ExecuteHttpPostRequestAsync(wfsUrl, OGC.Serializer.Serialize(wfsRequest), Credential, token).ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+                throw new OgcWebException("WFS GetFeature failed with status " + response.HttpStatus, response);
 
             XElement result = null;
             try
@@ -252,6 +255,7 @@ namespace WeltaTo.OGCUtility
                 webRequest.Content = new StreamContent(stream);
 
                 HttpResponseMessage webResponse = await httpClient.SendAsync(webRequest);
+                webResponse.EnsureSuccessStatusCode();
 
                 using (Stream webStream = await webResponse.Content.ReadAsStreamAsync())
                 using (XmlReader reader = XmlReader.Create(webStream))
@@ -350,7 +354,7 @@ namespace WeltaTo.OGCUtility
                 var nameAttribute = e.Attribute("name");
                 var typeAttribute = e.Attribute("type");
                 if (nameAttribute == null || typeAttribute == null)
-                    break;
+                    continue;
 
                 var nillableAttribute = e.Attribute("nillable");
                 bool nillable = nillableAttribute != null && String.Compare(nillableAttribute.Value, "true", ignoreCase: true) == 0;
@@ -524,7 +528,7 @@ namespace WeltaTo.OGCUtility
             else if (fieldType == esriFieldType.esriFieldTypeInteger)
             {
                 int v;
-                if (Int32.TryParse(s, out v))
+                if (Int32.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v))
                 {
                     feature.set_Value(index, v);
                     return true;
@@ -536,8 +540,12 @@ namespace WeltaTo.OGCUtility
             }
             else if (fieldType == esriFieldType.esriFieldTypeSmallInteger)
             {
+                // xsd:boolean is stored as a small integer
+                bool b;
+                if (Boolean.TryParse(s, out b))
+                    s = b ? "1" : "0";
                 short v;
-                if (Int16.TryParse(s, out v))
+                if (Int16.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v))
                 {
                     feature.set_Value(index, v);
                     return true;
@@ -550,7 +558,7 @@ namespace WeltaTo.OGCUtility
             else if (fieldType == esriFieldType.esriFieldTypeSingle)
             {
                 float v;
-                if (Single.TryParse(s, out v))
+                if (Single.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     feature.set_Value(index, v);
                     return true;
@@ -563,7 +571,7 @@ namespace WeltaTo.OGCUtility
             else if (fieldType == esriFieldType.esriFieldTypeDouble)
             {
                 double v;
-                if (Double.TryParse(s, out v))
+                if (Double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v))
                 {
                     feature.set_Value(index, v);
                     return true;
@@ -576,7 +584,7 @@ namespace WeltaTo.OGCUtility
             else if (fieldType == esriFieldType.esriFieldTypeDate)
             {
                 DateTime v;
-                if (DateTime.TryParse(s, out v))
+                if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out v))
                 {
                     feature.set_Value(index, v);
                     return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -30,8 +31,8 @@ namespace WeltaTo.OGCUtility.OGC
                 throw new ArgumentException("Must have minLon <= maxLon.  minLon=" + minLon + " maxLon=" + maxLon);
             if (minLat > maxLat)
                 throw new ArgumentException("Must have minLat <= maxLat.  minLat=" + minLat + " maxLat=" + maxLat);
-            this.LowerCorner = String.Format("{0:R} {1:R}", minLat, minLon);
-            this.UpperCorner = String.Format("{0:R} {1:R}", maxLat, maxLon);
+            this.LowerCorner = String.Format(CultureInfo.InvariantCulture, "{0:R} {1:R}", minLat, minLon);
+            this.UpperCorner = String.Format(CultureInfo.InvariantCulture, "{0:R} {1:R}", maxLat, maxLon);
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace WeltaTo.OGCUtility.OGC
         /// <returns>The matching FeatureType, or null if it is not found</returns>
         public FeatureType Lookup(string layerName)
         {
+            layerName = layerName.Substring(layerName.LastIndexOf(':') + 1);
             foreach(FeatureType ft in FeatureTypes)
             {
                 int pos = ft.Name.IndexOf(':');

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
@@ -39,7 +40,7 @@ namespace WeltaTo.OGCUtility.OGC
             string s = reader.ReadContentAsString();
             string[] values = s.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             double lat, lon;
-            if ((values.Length != 2) || !double.TryParse(values[0],out lat) || !double.TryParse(values[1],out lon))
+            if ((values.Length != 2) || !double.TryParse(values[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat) || !double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
                 throw new Exception("Expected lat lon separated by space.  Received \""+s+"\"");
             Lat = lat;
             Lon = lon;
@@ -52,7 +53,7 @@ namespace WeltaTo.OGCUtility.OGC
         /// <param name="writer">to write to</param>
         public void WriteXml(XmlWriter writer)
         {
-            writer.WriteString(String.Format("{0:R} {1:R}", this.Lat, this.Lon));
+            writer.WriteString(String.Format(CultureInfo.InvariantCulture, "{0:R} {1:R}", this.Lat, this.Lon));
         }
     }
 }

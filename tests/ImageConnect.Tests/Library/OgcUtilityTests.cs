@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using ESRI.ArcGIS.Geometry;
 using WeltaTo.OGCUtility;
@@ -32,10 +33,19 @@ namespace ImageConnect.Tests.Library
             return string.Join("|", e.DescendantsAndSelf().Select(d => d.Name.LocalName + (d.HasElements ? "" : "=" + d.Value)));
         }
 
+        // XML and GML numbers have dots whatever the thread's culture.
+        internal static void UnderGermanCulture(Action test)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { test(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
         [Theory]
         [InlineData(PolygonGml)]
         [InlineData(MultiSurfaceGml)]
-        public void GmlToPolygonAndBackKeepsRingsAndLatLonOrder(string gml)
+        public void GmlToPolygonAndBackKeepsRingsAndLatLonOrder(string gml) => UnderGermanCulture(() =>
         {
             var input = XElement.Parse(gml);
             var polygon = (IPolygon)new GML().GmlToGeometry(input);
@@ -45,7 +55,26 @@ namespace ImageConnect.Tests.Library
             Assert.Equal(new[] { latLon[0], latLon[1] }, new[] { first.Y, first.X });
             Assert.Equal(4326, polygon.SpatialReference.FactoryCode);
             Assert.Equal(Outline(input), Outline(GeometryToGml.Convert(polygon)));
+        });
+
+        [Fact]
+        public void GmlReadsPosListOnSeveralLinesWithSrsDimensionOnThePolygon()
+        {
+            var polygon = new GML().GmlToGeometry(XElement.Parse("<gml:Polygon xmlns:gml='http://www.opengis.net/gml/3.2' srsDimension='3'>" +
+                "<gml:exterior><gml:LinearRing><gml:posList>\n\t39.5 -105.25 1600\n\t39.75 -105.25 1600\n\t39.75 -104.5 1600\n\t39.5 -105.25 1600\n" +
+                "</gml:posList></gml:LinearRing></gml:exterior></gml:Polygon>"));
+            var ring = (IPointCollection)((IGeometryCollection)polygon).get_Geometry(0);
+            Assert.Equal(new[] { -105.25, 39.75, -104.5 }, new[] { ring.get_Point(0).X, ring.get_Point(1).Y, ring.get_Point(2).X });
         }
+
+        [Fact]
+        public void EnvelopeAndTileMatrixCornersUseDotsUnderGermanCulture() => UnderGermanCulture(() =>
+        {
+            Assert.Equal("39.5 -105.25", new Envelope(-105.25, -104.5, 39.5, 39.75).LowerCorner);
+            var corner = Serializer.Deserialize<TileMatrix>("<TileMatrix><TopLeftCorner>-180.5 90.25</TopLeftCorner></TileMatrix>").TopLeftCorner;
+            Assert.Equal(new[] { -180.5, 90.25 }, new[] { corner.Lat, corner.Lon });
+            Assert.Contains(">-180.5 90.25<", Serializer.Serialize(corner));
+        });
 
         [Fact]
         public void ExtractEpsgReadsOgcUrnsAndRejectsOtherCrs()
@@ -74,25 +103,37 @@ namespace ImageConnect.Tests.Library
             public string Id { get; set; }
             public string Name { get; set; }
             public int Revision { get; set; }
+            public double? Cover { get; set; }
             public DateTime Created { get; set; }
             public IGeometry Geometry { get; set; }
         }
 
+        public class NumberedArea
+        {
+            public int Id { get; set; }
+            public IGeometry Geometry { get; set; }
+        }
+
         [Fact]
-        public void ReadWfsFeatureMapsChildrenByLocalNameAndGmlId()
+        public void ReadWfsFeatureMapsChildrenByLocalNameAndGmlId() => UnderGermanCulture(() =>
         {
             var feature = XElement.Parse(
                 "<dg:InclusionArea xmlns:dg='http://www.weltato.com' xmlns:gml='http://www.opengis.net/gml/3.2' gml:id='InclusionArea.7'>" +
-                "<dg:NAME>Denver</dg:NAME><dg:revision>3</dg:revision><dg:created>not a date</dg:created><dg:project_id>DEN-2024-01</dg:project_id>" +
+                "<dg:NAME>Denver</dg:NAME><dg:revision>3</dg:revision><dg:cover>0.25</dg:cover><dg:created>not a date</dg:created><dg:project_id>DEN-2024-01</dg:project_id>" +
                 "<dg:geometry>" + PolygonGml + "</dg:geometry></dg:InclusionArea>");
             var reader = new WfsFeatureClass<Area>();
 
             var area = reader.ReadWFSFeature(feature);
 
-            Assert.Equal(new object[] { "InclusionArea.7", "Denver", 3 }, new object[] { area.Id, area.Name, area.Revision });
+            Assert.Equal(new object[] { "InclusionArea.7", "Denver", 3, 0.25 }, new object[] { area.Id, area.Name, area.Revision, area.Cover });
             Assert.Equal(5, ((IPointCollection)area.Geometry).PointCount);
             Assert.Equal(new[] { "project_id" }, reader.UnrecognizedWfsAttributes);
             Assert.Equal(1, reader.ConversionErrorCounts["created"]);
-        }
+
+            // A gml id that does not fit the type's id property is counted like any other value.
+            var numbered = new WfsFeatureClass<NumberedArea>();
+            Assert.Equal(5, ((IPointCollection)numbered.ReadWFSFeature(feature).Geometry).PointCount);
+            Assert.Equal(1, numbered.ConversionErrorCounts["id"]);
+        });
     }
 }

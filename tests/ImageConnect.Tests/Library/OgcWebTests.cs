@@ -4,6 +4,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
+using ESRI.ArcGIS.Geodatabase;
 using ImageryServices;
 using WeltaTo.OGCUtility;
 using WeltaTo.OGCUtility.OGC;
@@ -35,8 +37,33 @@ namespace ImageConnect.Tests.Library
             Assert.Equal(new[] { "WeltaTo:FinishedFeature", "WeltaTo:RPMChangePolygons", "dg:InclusionArea" },
                 caps.FeatureTypeList.FeatureTypes.Select(f => f.Name));
             Assert.Equal("urn:ogc:def:crs:EPSG::4326", caps.FeatureTypeList.Lookup("InclusionArea").DefaultCRS);
+            Assert.Same(caps.FeatureTypeList.Lookup("InclusionArea"), caps.FeatureTypeList.Lookup("dg:InclusionArea"));
             Assert.Equal(server.BaseUrl + ImageryServer.WfsPath + "?ConnectId=" + Government,
                 caps.OperationsMetadata.Single(o => o.Name == "GetFeature").DCP[0].HTTP.Get.href);
+        }
+
+        [Fact]
+        public async Task WfsLayerFieldsFollowTheSchemaTakeXmlValuesAndErrorAnswersThrow()
+        {
+            var credential = new NetworkCredential("gov.analyst", "Gov-Pass-2019");
+            var caps = (WfsCapabilities)await OgcWeb.ExecuteOgcRequest(Capabilities(Government), credential, CancellationToken.None);
+            var layer = new WfsLayer(caps, credential, Namespaces.Dg, "InclusionArea", null);
+            await layer.DescribeFeatureTypeTask(CancellationToken.None);
+            // An element without a type (a reference) comes before the boolean and the double.
+            layer.FeatureTypeSchema.Descendants(Namespaces.XsdNs + "sequence").Single().AddFirst(new XElement(Namespaces.XsdNs + "element", new XAttribute("ref", "gml:metaDataProperty")),
+                new XElement(Namespaces.XsdNs + "element", new XAttribute("name", "active"), new XAttribute("type", "xsd:boolean")),
+                new XElement(Namespaces.XsdNs + "element", new XAttribute("name", "cover"), new XAttribute("type", "xsd:double")));
+            layer.FeatureClassFieldsFromDescription();
+            var featureClass = WeltaTo.ArcGisUtility.Utility.CreateInMemoryWorkspace("wfs").CreateFeatureClass("Areas", layer.Fields, null, null, esriFeatureType.esriFTSimple, "geometry", null);
+            var feature = featureClass.CreateFeature();
+            OgcUtilityTests.UnderGermanCulture(() => WfsLayer.SetFeatureValues(feature,
+                XElement.Parse("<dg:InclusionArea xmlns:dg='http://www.weltato.com'><dg:active>true</dg:active><dg:cover>0.25</dg:cover><dg:name>Park</dg:name></dg:InclusionArea>")));
+            Assert.Equal(new object[] { (short)1, 0.25, "Park" }, new[] { "active", "cover", "name" }.Select(f => feature.get_Value(featureClass.FindField(f))));
+
+            // Without credentials the server answers 401 with an exception report: no empty result.
+            var anonymous = new WfsLayer(caps, null, Namespaces.Dg, "InclusionArea", null);
+            await Assert.ThrowsAnyAsync<System.Exception>(() => anonymous.DownloadToFeatureClass(featureClass, null));
+            await Assert.ThrowsAsync<OgcWebException>(() => anonymous.GetFeatures(null, null, CancellationToken.None));
         }
 
         [Fact]
