@@ -1,11 +1,11 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ESRI.ArcGIS.Carto;
 using ImageConnect.Tests.AddIn;
+using ImageConnect.Tests.Library;
 using ImageryServices;
 using WeltaTo.ImageConnect.WmsDem;
 using Xunit;
@@ -79,11 +79,8 @@ namespace ImageConnect.Tests.Elevation
         public async Task ATileRequestedOnACommaDecimalMachineIsServed()
         {
             Assert.NotNull(AddInSession.Application);
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            Task<DemTile> request;
-            try { request = new WmsDemRequest(null, null, AddInSession.CommercialConnectId, AddInSession.Server.BaseUrl).Request(1707, 3109, 13, CancellationToken.None); }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Task<DemTile> request = null;
+            OgcUtilityTests.UnderGermanCulture(() => request = new WmsDemRequest(null, null, AddInSession.CommercialConnectId, AddInSession.Server.BaseUrl).Request(1707, 3109, 13, CancellationToken.None));
 
             var tile = await request;
             Assert.False(tile.Error, tile.ErrorMessage);

@@ -1,12 +1,11 @@
 using System;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.Geometry;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using ImageConnect.Tests.AddIn;
+using ImageConnect.Tests.Library;
 using WeltaTo.ImageConnect;
 using WeltaTo.ImageConnect.Layers;
 using WeltaTo.ImageConnect.Models;
@@ -113,10 +112,7 @@ namespace ImageConnect.Tests.MyLibrary
             vm.Format = Format.JPEG;
             Assert.True(vm.AddToLibraryCommand.CanExecute(null));
             // Runs the order (on a comma-decimal machine), then fails only at the success window (WPF is not here).
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            try { Record.Exception(() => vm.AddToLibraryCommand.Execute(null)); }
-            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            OgcUtilityTests.UnderGermanCulture(() => Record.Exception(() => vm.AddToLibraryCommand.Execute(null)));
 
             var order = service.GetStatusAllLibraryRequestsAsync().Result.JsonResult.data.libraryRequests[0].LibraryRequest.Single(o => o.name == vm.Name);
             Assert.Contains("bbox=-105.08,39.655,-104.88,39.835;", order.requestOptions);
