@@ -10,8 +10,8 @@ namespace WeltaTo.ArcGisUtility
     {
         public static void DumpPolygon(IPolygon polygon, TextWriter writer)
         {
-            var polyGon = (IPolygon4)polygon;
-            var exterior = polyGon.ExteriorRingBag;
+            var polygon4 = (IPolygon4)polygon;
+            var exterior = polygon4.ExteriorRingBag;
             var exteriorBag = (IGeometryCollection)exterior;
             writer.WriteLine("Exterior rings:  " + exteriorBag.GeometryCount);
             for (int ringOrdinal = 0; ringOrdinal < exteriorBag.GeometryCount; ringOrdinal++)
@@ -24,7 +24,7 @@ namespace WeltaTo.ArcGisUtility
                     points.Add(PointToString(pointCollection.get_Point(pointOrdinal)));
                 }
                 writer.WriteLine("Exterior ring " + ringOrdinal + ":  " + string.Join(",", points));
-                var interior = polyGon.get_InteriorRingBag((IRing)geometry);
+                var interior = polygon4.get_InteriorRingBag((IRing)geometry);
                 var interiorRingCollection = (IGeometryCollection)interior;
                 if (interiorRingCollection.GeometryCount > 0)
                 {

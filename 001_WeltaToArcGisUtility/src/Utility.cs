@@ -147,8 +147,7 @@ namespace WeltaTo.ArcGisUtility
         {
             Type factoryType = typeof(
                 ESRI.ArcGIS.DataSourcesGDB.FileGDBScratchWorkspaceFactoryClass);
-            IScratchWorkspaceFactory2 workspaceFactory;
-            workspaceFactory = (IScratchWorkspaceFactory2)Activator.CreateInstance(factoryType);
+            IScratchWorkspaceFactory2 workspaceFactory = (IScratchWorkspaceFactory2)Activator.CreateInstance(factoryType);
             IWorkspace workspace = workspaceFactory.CreateNewScratchWorkspace();
             return workspace;
         }
@@ -261,7 +260,7 @@ namespace WeltaTo.ArcGisUtility
                 }
                 if (srcField.FieldType == esriFieldType.esriFieldTypeString)
                 {
-                    dstField.Length_2 = (int)srcField.Length;
+                    dstField.Length_2 = srcField.Length;
                 }
                 featureClassFields.set_Field(fieldIndex + 2, dstField);
             }
@@ -513,7 +512,7 @@ namespace WeltaTo.ArcGisUtility
             int fcOidField = fc.Fields.FindField(fc.OIDFieldName);
             int fcShapeField = fc.Fields.FindField(shapeField.Name);
 
-            foreach (T thisClass in features)
+            foreach (T feature in features)
             {
                 if (canceller != null && !canceller.Continue())
                 {
@@ -533,10 +532,10 @@ namespace WeltaTo.ArcGisUtility
                 {
                     //  See if the field is actually geometry.  This is more flexible than
                     //  just looking for the field name "Shape" in the field names, for example.
-                    object propValue = prop.GetValue(thisClass, null);
+                    object propValue = prop.GetValue(feature, null);
                     if (propValue is IGeometry)
                     {
-                        IClone clone = (IClone)(IGeometry)propValue;
+                        IClone clone = (IClone)propValue;
                         IGeometry geometry = (IGeometry)clone.Clone();
                         geometry.Project(sr);
                         newFeature.set_Value(fcShapeField, geometry);
@@ -732,7 +731,7 @@ namespace WeltaTo.ArcGisUtility
             {
                 IPointCollection pc = (IPointCollection)geometry;
                 IEnumVertex enumVertex = pc.EnumVertices;
-                IPoint point = new PointClass();
+                IPoint point;
                 int part;
                 int index;
                 while (true)
@@ -791,8 +790,7 @@ namespace WeltaTo.ArcGisUtility
         public static IEnumerable<Type> GetInterfacesImplementedByComObject(object obj, params Assembly[] assemblies)
         {
             //  Get the underlying IUnknown interface of the object
-            IntPtr unknown = IntPtr.Zero;
-            unknown = Marshal.GetIUnknownForObject(obj);
+            IntPtr unknown = Marshal.GetIUnknownForObject(obj);
 
             foreach (Assembly assembly in assemblies)
             {
@@ -1022,7 +1020,7 @@ namespace WeltaTo.ArcGisUtility
         /// </summary>
         /// <param name="map"></param>
         /// <returns></returns>
-        public static IEnumerable<ILayer> FindLayerByExension<T>(IMap map) where T: class
+        public static IEnumerable<ILayer> FindLayerByExtension<T>(IMap map) where T: class
         {
             foreach (ILayer layer in FindLayerByType<ILayer>(map))
             {

@@ -757,7 +757,7 @@ namespace WeltaTo.ImageConnect.Services
         private void RemoveWmtsLayers()
         {
             var map = ArcMap.Document.FocusMap;
-            foreach (var layer in ArcGisUtility.Utility.FindLayerByExension<DGWMTSLayerExtension>(map))
+            foreach (var layer in ArcGisUtility.Utility.FindLayerByExtension<DGWMTSLayerExtension>(map))
             {
                 map.DeleteLayer(layer);
             }
