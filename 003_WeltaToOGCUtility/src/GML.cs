@@ -72,11 +72,11 @@ namespace WeltaTo.OGCUtility
             // The MultiSurface's srsName is applied first. A member Polygon with its own srsName
             // then replaces it on the same geometry, so the last one read wins.
             SetSpatialRefBySrsName(multiSurface, geom);
-            foreach (XElement surfaceMemeber in multiSurface.Elements(SurfaceMemberElement))
+            foreach (XElement surfaceMember in multiSurface.Elements(SurfaceMemberElement))
             {
                 // Only Polygon children of surfaceMember are read. Any other element inside a
                 // member is skipped without error.
-                foreach (XElement polygon in surfaceMemeber.Elements(PolygonElement))
+                foreach (XElement polygon in surfaceMember.Elements(PolygonElement))
                     PolygonToGeometry(polygon, geom);
             }
         }
@@ -194,7 +194,7 @@ namespace WeltaTo.OGCUtility
             // The namespace is spelled out here rather than taken from the Name fields. A Polygon
             // in any other namespace, or an element that is already a MultiSurface, is returned
             // unchanged.
-            XNamespace gml = (XNamespace)"http://www.opengis.net/gml/3.2";
+            XNamespace gml = "http://www.opengis.net/gml/3.2";
 
             if (polygon.Name == gml + "Polygon")
             {
@@ -221,8 +221,7 @@ namespace WeltaTo.OGCUtility
                 {
                     // The spatial reference factory is created on every call that has a
                     // recognised code.
-                    Type t = typeof(SpatialReferenceEnvironmentClass);
-                    ISpatialReferenceFactory2 sref = Activator.CreateInstance(t) as ISpatialReferenceFactory2;
+                    ISpatialReferenceFactory2 sref = Activator.CreateInstance(typeof(SpatialReferenceEnvironmentClass)) as ISpatialReferenceFactory2;
                     // Any exception from the cast, the factory call or the assignment is
                     // discarded. A code the factory rejects therefore leaves the geometry's
                     // spatial reference as it was.

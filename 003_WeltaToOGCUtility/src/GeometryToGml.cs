@@ -3,7 +3,7 @@
  * GML.GmlToGeometry reads back. Convert accepts only polygons and hands them to PolygonToGml.
  * PolygonToGml asks PolygonToGmlPolygons for one Polygon element per exterior ring, each carrying
  * that ring's holes, and wraps them in a MultiSurface only when there is more than one.
- * Coordinates come from PointCollectionToPosList2 in Y X order, the order ParsePosListString
+ * Coordinates come from PointCollectionToPosList in Y X order, the order ParsePosListString
  * expects. All element and attribute names come from the XName fields on GML.
  */
 using System;
@@ -79,7 +79,7 @@ namespace WeltaTo.OGCUtility
                 // dropped, and reading this back through GML leaves the spatial reference unset.
                 XElement polygonGml = new XElement(GML.PolygonElement, new XAttribute(GML.SrsDimension, 2),
                     new XElement(GML.ExteriorElement, 
-                        new XElement(GML.LinearRingElement, PointCollectionToPosList2(pointColl))));
+                        new XElement(GML.LinearRingElement, PointCollectionToPosList(pointColl))));
 
                 // extract the interior rings for this rings
                 IGeometryBag interiorBag = poly4.get_InteriorRingBag(ring as IRing);
@@ -94,7 +94,7 @@ namespace WeltaTo.OGCUtility
                         IPointCollection interiorPointColl = interiorRing as IPointCollection;
                         polygonGml.Add(
                             new XElement(GML.InteriorElement,
-                                new XElement(GML.LinearRingElement, PointCollectionToPosList2(interiorPointColl))));
+                                new XElement(GML.LinearRingElement, PointCollectionToPosList(interiorPointColl))));
                     }
                 }
 
@@ -104,7 +104,7 @@ namespace WeltaTo.OGCUtility
             return polygons;
         }
 
-        public static XElement PointCollectionToPosList2(IPointCollection pointColl)
+        public static XElement PointCollectionToPosList(IPointCollection pointColl)
         {
             StringBuilder posBuilder = new StringBuilder();
             for (int ii = 0; ii < pointColl.PointCount; ii++)

@@ -48,11 +48,11 @@ namespace WeltaTo.OGCUtility
 				throw new OgcWebException("Exception executing OGC request.  Result is HTML:  " + url, response);
 
 			logger.Info("Request completed and result obtained");
-		    XDocument xSchema = null;
+		    XDocument document = null;
 
             try
             {
-                xSchema = XDocument.Load(response.MemoryStream);
+                document = XDocument.Load(response.MemoryStream);
             }
             catch (Exception)
             {
@@ -60,7 +60,7 @@ namespace WeltaTo.OGCUtility
             }
 
 
-		    var root = xSchema.Root;
+		    var root = document.Root;
 
 		    logger.Info("Read XDocument");
 			logger.Info("Result is " + root.Name);

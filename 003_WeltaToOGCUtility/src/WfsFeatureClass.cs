@@ -87,7 +87,7 @@ namespace WeltaTo.OGCUtility
             foreach (var elem in featureElement.Elements())
             {
                 string name = elem.Name.LocalName.ToLower();
-                PropertyInfo prop = null;
+                PropertyInfo prop;
                 props.TryGetValue(name, out prop);
                 if (prop == null)
                 {

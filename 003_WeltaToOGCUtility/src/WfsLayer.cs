@@ -185,9 +185,7 @@ namespace WeltaTo.OGCUtility
             requestBuilder.AppendLine("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             requestBuilder.Append(wfsTransaction.ToString());
 
-            object response = await OgcWeb.ExecuteOgcRequest(url, requestBuilder.ToString(), Credential, token).ConfigureAwait(false);
-
-            return response;
+            return await OgcWeb.ExecuteOgcRequest(url, requestBuilder.ToString(), Credential, token).ConfigureAwait(false);
         }
 
         public async Task<IFeatureClass> DownloadToFeatureClass(IFeatureWorkspace workspace, IFeatureDataset featureDataset, string featureClassName, OGC.Filter filter)
@@ -239,7 +237,7 @@ namespace WeltaTo.OGCUtility
                 {
                     TypeNames = "dg:" + FeatureTypeName,
                     SrsName = FeatureType.DefaultCRS,
-                    Filter = filter == null ? null : filter,
+                    Filter = filter,
                 },
             };
 
