@@ -55,7 +55,6 @@ namespace WeltaTo.ImageConnect.ViewModel
             cvm = SimpleIoc.Default.GetInstance<CatalogItemsViewModel>();            
             onAddtoLibraryAction = OnAddtoLibraryReceived;
             MessengerInstance.Register(this, NotificationTokens.ADD_TO_LIBRARY_SELECTED, onAddtoLibraryAction);
-            onAddtoLibraryAction = OnAddtoLibraryReceived;
             MessengerInstance.Register(this, NotificationTokens.ADD_TO_LIBRARY_EXTENT, onAddtoLibraryAction);
             requestOptions = new LibraryOptions() { Name = string.Empty,  Format = Format.GeoTiff, Compression = Compression.Zip, 
                 Projection = Projection.Geographic, TileSize = TileSize.ts8192, Width = (int)WeltaTo.ImageConnect.Models.TileSize.ts8192.GetDescription().GetEnumValueFromDescription<WeltaTo.ImageConnect.Models.WidthHeight>(), 
@@ -246,23 +245,23 @@ namespace WeltaTo.ImageConnect.ViewModel
             {                
                 if (csvm.LogInChecked)
                 {
-                    var currentProjection = new PolygonClass() as IPolygon;
+                    var aoi = new PolygonClass() as IPolygon;
                  
                     if (msg.Notification == NotificationTokens.ADD_TO_LIBRARY_SELECTED)
                     {
-                        currentProjection = this.GetSelectedPolyEnv();
+                        aoi = this.GetSelectedPolyEnv();
 
                     }
                     else if (msg.Notification == NotificationTokens.ADD_TO_LIBRARY_EXTENT)
                     {
-                        currentProjection = this.GetMapExtentAsPoly();
+                        aoi = this.GetMapExtentAsPoly();
                     }
 
-                    if (currentProjection.SpatialReference.FactoryCode != AddInEnvironment.DEFAULT_SRID)
+                    if (aoi.SpatialReference.FactoryCode != AddInEnvironment.DEFAULT_SRID)
                     {
-                        currentProjection = currentProjection.Project(AddInEnvironment.DEFAULT_SRID) as IPolygon;
+                        aoi = aoi.Project(AddInEnvironment.DEFAULT_SRID) as IPolygon;
                     }
-                    SetLibraryRequest_WYSIWYG(currentProjection);
+                    SetLibraryRequest_WYSIWYG(aoi);
                     msg.Execute();
                 }
                 else
@@ -381,7 +380,7 @@ namespace WeltaTo.ImageConnect.ViewModel
 
             foreach( var layer in WeltaTo.ArcGisUtility.Utility.EnumerateTOCLayers(ArcMap.Document.FocusMap) )
             {
-                catalogLayerExtension = WeltaTo.ArcGisUtility.Utility.GetLayerExtension<WeltaTo.ImageConnect.Layers.DGWMTSLayerExtension>(layer as ILayer);
+                catalogLayerExtension = WeltaTo.ArcGisUtility.Utility.GetLayerExtension<WeltaTo.ImageConnect.Layers.DGWMTSLayerExtension>(layer);
                 if( layer.Visible && catalogLayerExtension != null )
                 {
                     if( catalogLayerExtension.AdditionalImagery || catalogLayerExtension.DefaultImagery )

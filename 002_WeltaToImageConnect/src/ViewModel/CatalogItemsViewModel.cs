@@ -51,7 +51,7 @@ namespace WeltaTo.ImageConnect.ViewModel
         private CatalogItemComparer catalogItemComparer = new CatalogItemComparer();
         private List<CatalogFeature> catalogItems = new List<CatalogFeature>();
         private List<CatalogFeature> catalogItemsDefault = new List<CatalogFeature>();
-        private List<CatalogFeature> catalogItemsHidden = new List<CatalogFeature>();
+        private List<CatalogFeature> catalogItemsAdditional = new List<CatalogFeature>();
         private List<RPMFeature> rpmPolygonItems = new List<RPMFeature>();
 
         public TimeSpan WfsRequestTimeout = new TimeSpan(0, 0, 30);
@@ -124,11 +124,11 @@ namespace WeltaTo.ImageConnect.ViewModel
         {
             get
             {
-                return this.catalogItemsHidden;
+                return this.catalogItemsAdditional;
             }
             set
             {
-                this.catalogItemsHidden = value;
+                this.catalogItemsAdditional = value;
                 RaisePropertyChanged("CatalogItemsAdditional");
             }
         }
@@ -266,7 +266,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             Task<IEnumerable<CatalogFeature>> fetchAllCatalogItemsTask = null;
             Task<IEnumerable<CatalogFeature>> fetchDefaultCatalogItemsTask = null;
             Task<IEnumerable<RPMFeature>> fetchRpmPolygonItemsTask = null;
-            Task<XElement> fetchIncluisionAreaItemsTask = null;
+            Task<XElement> fetchInclusionAreaItemsTask = null;
 
 
             if (refreshLayers.HasFlag(RefreshLayers.FinishedFeature))
@@ -338,8 +338,8 @@ namespace WeltaTo.ImageConnect.ViewModel
                         arcGisWfsLayer = ArcGisUtility.Utility.GetLayerExtension<ArcGisWfsLayer>(rootLayer);
                         if (arcGisWfsLayer != null)
                         {
-                            fetchIncluisionAreaItemsTask = layerApplicationService.FetchInclusionAreaItems(env, true, cancellationToken);
-                            tasks.Add(fetchIncluisionAreaItemsTask);
+                            fetchInclusionAreaItemsTask = layerApplicationService.FetchInclusionAreaItems(env, true, cancellationToken);
+                            tasks.Add(fetchInclusionAreaItemsTask);
                             break;
                         }
                     }
@@ -367,8 +367,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 }
 
                 // Wait for any task to complete
-                Task<Task> widTask = TaskEx.WhenAny(tasks);
-                Task task = widTask.Result;
+                Task task = TaskEx.WhenAny(tasks).Result;
 
                 // Remove the task from the encompassing list of tasks
                 tasks.Remove(task);
@@ -386,9 +385,9 @@ namespace WeltaTo.ImageConnect.ViewModel
                 {
                     UpdateRpm(fetchRpmPolygonItemsTask);
                 }
-                else if (task == fetchIncluisionAreaItemsTask)
+                else if (task == fetchInclusionAreaItemsTask)
                 {
-                    UpdateInclusionAreas(fetchIncluisionAreaItemsTask);
+                    UpdateInclusionAreas(fetchInclusionAreaItemsTask);
                 }
                 else if (task == timeoutTask)
                 {
@@ -635,7 +634,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 groupLayer = new GroupLayerClass();
                 groupLayer.Name = DefaultImagesGroupLayerName;
                 ILayerPosition layerPosition = groupLayer as ILayerPosition;
-                layerPosition.LayerWeight = 210;
+                layerPosition.LayerWeight = (double)LayerApplicationService.LayerWeights.DefaultImageGroup;
                 IMapLayers mapLayers = map as IMapLayers;
                 mapLayers.InsertLayer(groupLayer, true, 0);
             }
@@ -770,7 +769,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 groupLayer = new GroupLayerClass();
                 groupLayer.Name = AdditionalImagesGroupLayerName;
                 ILayerPosition layerPosition = groupLayer as ILayerPosition;
-                layerPosition.LayerWeight = 220;
+                layerPosition.LayerWeight = (double)LayerApplicationService.LayerWeights.AdditionalImageGroup;
                 mapLayers.InsertLayer(groupLayer, true, 0);
             }
 
@@ -785,7 +784,7 @@ namespace WeltaTo.ImageConnect.ViewModel
 
             // 2) Also, collect the layers already in the group layer in a dictionary.  Note that they are guaranteed to be unique.
             Dictionary<string, ILayer> currentLayersById = new Dictionary<string, ILayer>();
-            HashSet<string> currentFeatureIds = new HashSet<string>(catalogItemsHidden.Select(cat => cat.id));
+            HashSet<string> currentFeatureIds = new HashSet<string>(catalogItemsAdditional.Select(cat => cat.id));
             bool deletedLayers = false;
 
             List<ILayer> layers = ArcGisUtility.Utility.EnumerateTOCLayers(map).ToList();
@@ -937,7 +936,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             FilterImageryViewModel vm = FilterImageryService.GetFilterImageryViewModel();
             if (vm != null)
             {
-                vm.AdditionalImageryCount = catalogItemsHidden.Count;
+                vm.AdditionalImageryCount = catalogItemsAdditional.Count;
                 vm.FilteredImageCount = additionalImageryDisplayCount;
             }
 

@@ -25,7 +25,7 @@ namespace WeltaTo.ImageConnect.ViewModel
         private string cloudCoverValidationError;
         private string offNadirValidationError;
         private string sunElevationValidationError;
-        private string ce90ValidaitonError;
+        private string ce90ValidationError;
 
         private ObservableCollection<SensorFilterViewModel> sensors;
 
@@ -371,11 +371,11 @@ namespace WeltaTo.ImageConnect.ViewModel
                             throw new ArgumentException("Value for CE90 must be an integer.");
                         }
                         Model.CE90Meters = ce90;
-                        ce90ValidaitonError = null;
+                        ce90ValidationError = null;
                     }
                     catch (Exception exception)
                     {
-                        ce90ValidaitonError = exception.Message;
+                        ce90ValidationError = exception.Message;
                     }
                     CallPropertyChanged("CE90Meters");
                 }
@@ -445,7 +445,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             sb.AppendLine("CloudCoverError:  " + cloudCoverValidationError);
             sb.AppendLine("OffNadirError:  " + offNadirValidationError);
             sb.AppendLine("SunElevationError:  " + sunElevationValidationError);
-            sb.AppendLine("CE90Error:  " + ce90ValidaitonError);
+            sb.AppendLine("CE90Error:  " + ce90ValidationError);
             sb.AppendLine();
             foreach (SensorFilter s in Model.Sensors)
             {
@@ -487,7 +487,7 @@ namespace WeltaTo.ImageConnect.ViewModel
                 }
                 if (columnName == "CE90Meters")
                 {
-                    return ce90ValidaitonError;
+                    return ce90ValidationError;
                 }
                 if (columnName == "ToDate")
                 {
