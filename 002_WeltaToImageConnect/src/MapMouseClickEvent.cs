@@ -51,7 +51,7 @@ namespace WeltaTo.ImageConnect
         {
             if (oldWndProc != IntPtr.Zero)
             {
-                NativeMethods.SetWindowLong(hWnd, GWL_WNDPROC, (int)(IntPtr)this.oldWndProc);
+                NativeMethods.SetWindowLong(hWnd, GWL_WNDPROC, (int)this.oldWndProc);
             }
         }
 

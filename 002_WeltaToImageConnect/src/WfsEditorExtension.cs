@@ -78,11 +78,10 @@ namespace WeltaTo.ImageConnect
             // Store mapping from feature classes to their corresponding WFS layers.
             foreach (var layer in ArcMap.Document.FocusMap.FindLayerByType<IFeatureLayer>())
             {
-                var featureLayer = (IFeatureLayer)layer;
                 var wfsLayer = layer.GetLayerExtension<ArcGisWfsLayer>();
                 if (wfsLayer != null)
                 {
-                    featureClassToWfsLayer[featureLayer.FeatureClass] = wfsLayer;
+                    featureClassToWfsLayer[layer.FeatureClass] = wfsLayer;
                 }
             }
 
@@ -119,7 +118,7 @@ namespace WeltaTo.ImageConnect
             IFeatureClass featureClass = feature.Class as IFeatureClass;
             
             var featureLayers = ArcMap.Document.FocusMap.FindLayerByType<IFeatureLayer>();
-            var layer              = featureLayers.Where(f => f.FeatureClass == (feature.Class as IFeatureClass)).FirstOrDefault();
+            var layer              = featureLayers.Where(f => f.FeatureClass == featureClass).FirstOrDefault();
             if (layer == null)
             {
                 logger.Info("Could not determine layer that is currently being edited.");
@@ -249,7 +248,6 @@ namespace WeltaTo.ImageConnect
                             break;
                         if (changedFieldIndexes != null)
                         {
-                            var list = changedFieldIndexes.ILongArrayToList();
                             UpdatedFeature updatedFeature = new UpdatedFeature
                             {
                                 Oid = oid,

@@ -324,7 +324,7 @@ namespace WeltaTo.ImageConnect.Layers
             // Set the Transparency to an identifiable level
             ILayerEffects le = selectLayer as ILayerEffects;
             // Sets the new layer to 60 percent transparent.
-            le.Transparency = (short)CatalogItemLayer.SELECTION_LYR_TRANSPARENCY;
+            le.Transparency = CatalogItemLayer.SELECTION_LYR_TRANSPARENCY;
 
             // Associate a renderer which won't obscure the source (matches catalog footprints)
             IGeoFeatureLayer geoSelectLayer = selectLayer as IGeoFeatureLayer;
@@ -461,11 +461,10 @@ namespace WeltaTo.ImageConnect.Layers
         /// </returns>
         private IField CreateShapeField()
         {
-            IField newField = null;
 
             // Start at the object level -- spatial reference and geometry definition is associated with the shape field
-            Type sreft = typeof(SpatialReferenceEnvironmentClass);
-            ISpatialReferenceFactory2 sref = Activator.CreateInstance(sreft) as ISpatialReferenceFactory2;
+            Type factoryType = typeof(SpatialReferenceEnvironmentClass);
+            ISpatialReferenceFactory2 spatialReferenceFactory = Activator.CreateInstance(factoryType) as ISpatialReferenceFactory2;
 
             // Create a geometry definition to describe the shape field
             IGeometryDef geometryDef = new GeometryDefClass();
@@ -475,7 +474,7 @@ namespace WeltaTo.ImageConnect.Layers
             geometryDefEdit.GeometryType_2 = esriGeometryType.esriGeometryPolygon;
 
             // The shape field requires a spatial reference be assoicated with it
-            IGeographicCoordinateSystem geographicCoordinateSystem = sref.CreateGeographicCoordinateSystem(this.SREF);
+            IGeographicCoordinateSystem geographicCoordinateSystem = spatialReferenceFactory.CreateGeographicCoordinateSystem(this.SREF);
             geometryDefEdit.SpatialReference_2 = geographicCoordinateSystem;
 
             // Create the shape field using the construed geometry definition & spatial reference
@@ -489,8 +488,7 @@ namespace WeltaTo.ImageConnect.Layers
             // The field takes its polygon type and spatial reference from the geometry definition
             // built above.
             fieldEdit.GeometryDef_2 = geometryDef;
-            newField = fieldEdit;
-            return newField;
+            return fieldEdit;
         }
 
         /// <summary>

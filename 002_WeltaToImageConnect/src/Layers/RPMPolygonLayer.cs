@@ -123,7 +123,7 @@ namespace WeltaTo.ImageConnect.Layers
                 int IDX_VC = fc.FindField("VegChange");
                 int IDX_SHAPE = fc.FindField("Shape");
 
-                ISpatialReference sr = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(4326);
+                ISpatialReference sr = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(WGS84Constants.WKID);
                 cursor = fc.Search(null, false);
                 IFeature feature;
 
@@ -257,7 +257,7 @@ namespace WeltaTo.ImageConnect.Layers
             ISimpleFillSymbol symbol2 = new SimpleFillSymbolClass();
             symbol2.Style = esriSimpleFillStyle.esriSFSHollow;
             IRgbColor color2 = new RgbColorClass();
-            color2.Red = 255; ;
+            color2.Red = 255;
             color2.Green = 255;
             color2.Blue = 255;
             ISimpleLineSymbol outlineSymbol2 = new SimpleLineSymbolClass();
@@ -329,7 +329,7 @@ namespace WeltaTo.ImageConnect.Layers
 
             //raise the layer weight to 200 so zoom to works nicely on the layer
             ILayerPosition layerPosition = inMemoryLyr as ILayerPosition;
-            layerPosition.LayerWeight = 200;
+            layerPosition.LayerWeight = (double)Services.LayerApplicationService.LayerWeights.Rpm;
 
             return inMemoryLyr;
         }

@@ -79,11 +79,11 @@ namespace WeltaTo.ImageConnect.WmsDem
             }
 
             string child = null;
-            IMapCooker app = new MapCookerClass();
-            app.Connect(null, null, ArcMap.Document.FocusMap);
-            if (app.Path != null) {
-                logger.Info("Cache path from MapCooker = " + app.Path);
-                string parent = app.Path;
+            IMapCooker mapCooker = new MapCookerClass();
+            mapCooker.Connect(null, null, ArcMap.Document.FocusMap);
+            if (mapCooker.Path != null) {
+                logger.Info("Cache path from MapCooker = " + mapCooker.Path);
+                string parent = mapCooker.Path;
                 parent = Regex.Replace(parent, @"\\+$", ""); // Get rid of any trailing slashes
                 parent = Path.GetDirectoryName(parent);
                 if (Directory.Exists(parent)) {
@@ -146,9 +146,9 @@ namespace WeltaTo.ImageConnect.WmsDem
                 return false;
             }
 
-            int pixelX = (int)(256.0 * (mercatorX - demTile.MinMercatorX) / (demTile.MaxMercatorX - demTile.MinMercatorX));
-            int pixelY = (int)(256.0 * (demTile.MaxMercatorY - mercatorY) / (demTile.MaxMercatorY - demTile.MinMercatorY));
-            value = demTile.Dem[256 * pixelY + pixelX];
+            int pixelX = (int)(DemTile.TilePixels * (mercatorX - demTile.MinMercatorX) / (demTile.MaxMercatorX - demTile.MinMercatorX));
+            int pixelY = (int)(DemTile.TilePixels * (demTile.MaxMercatorY - mercatorY) / (demTile.MaxMercatorY - demTile.MinMercatorY));
+            value = demTile.Dem[DemTile.TilePixels * pixelY + pixelX];
             return true;
         }
 
@@ -303,19 +303,19 @@ namespace WeltaTo.ImageConnect.WmsDem
                     return false;
                 }
                 using (var stream = new FileStream(imageFileName, FileMode.Open, FileAccess.Read, FileShare.Read)) {
-                    if (stream.Length < 131072) {
+                    if (stream.Length < DemTile.BilSizeBytes) {
                         return false; // cut short, e.g. by an interrupted write: fetched and written again
                     }
-                    byte[] bytes = new byte[131072];
-                    stream.Read(bytes, 0, 131072);
-                    var dem = new short[65536];
-                    for (int i=0; i < 65536; i++) {
+                    byte[] bytes = new byte[DemTile.BilSizeBytes];
+                    stream.Read(bytes, 0, DemTile.BilSizeBytes);
+                    var dem = new short[DemTile.BilSizePixels];
+                    for (int i=0; i < DemTile.BilSizePixels; i++) {
                         dem[i] = BitConverter.ToInt16(bytes, 2*i);
                     }
                     var demTile = new DemTile();
                     demTile.Dem = dem;
                     demTile.QuadKey = quadkey;
-                    demTile.SetBoundsFromQuadkey();;
+                    demTile.SetBoundsFromQuadkey();
                     this.queuedResults.Add(demTile);
                     return true;
                 }
@@ -342,7 +342,7 @@ namespace WeltaTo.ImageConnect.WmsDem
             var imageFileName = baseName + ".bil";
             var headerFileName = baseName + ".hdr";
 
-            if (File.Exists(imageFileName) && new FileInfo(imageFileName).Length >= 131072) {
+            if (File.Exists(imageFileName) && new FileInfo(imageFileName).Length >= DemTile.BilSizeBytes) {
                 return true;
             }
 
@@ -357,7 +357,7 @@ namespace WeltaTo.ImageConnect.WmsDem
 
             try {
                 using (var imageStream = new FileStream(imageFileName, FileMode.Create, FileAccess.Write)) {
-                    imageStream.Write(demTile.RawDem, 0, 131072);
+                    imageStream.Write(demTile.RawDem, 0, DemTile.BilSizeBytes);
                     demTile.RawDem = null;
                 }
                 using (var headerStream = new FileStream(headerFileName, FileMode.Create, FileAccess.Write)) {
