@@ -208,7 +208,7 @@ namespace WeltaTo.ImageConnect.Services
                     LastLongitude = wgs84Point.X;
                     LastLatitude = wgs84Point.Y;
 
-                    if (demValue == -32636)
+                    if (demValue == DemTile.DgDemNodata)
                     {
                         LastElevationFeet = null;
                         text = string.Format("Elevation:  NoData");

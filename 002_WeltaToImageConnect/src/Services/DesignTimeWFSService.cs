@@ -167,7 +167,7 @@ namespace WeltaTo.ImageConnect.Services
 
         public int SRIDdefault
         {
-            get { return 4326; }
+            get { return WGS84Constants.WKID; }
         }
 
         public string GetFeatureAddress

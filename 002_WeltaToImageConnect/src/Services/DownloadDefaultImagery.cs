@@ -85,16 +85,16 @@ namespace WeltaTo.ImageConnect.Services
       ///////////////////////////////////////////////
       //Find intersection of selected polygon and default imagery polygons
 
-      sketchGeometry = (IPolygon)sketchGeometry.Project(4326);
+      sketchGeometry = (IPolygon)sketchGeometry.Project(WGS84Constants.WKID);
       var zoomLevel = 20;
       int x1, x2, y1, y2;
       Microsoft.MapPoint.TileSystem.LatLongToPixelXY(sketchGeometry.Envelope.YMin, sketchGeometry.Envelope.XMin, zoomLevel, out x1, out y2);
       Microsoft.MapPoint.TileSystem.LatLongToPixelXY(sketchGeometry.Envelope.YMax, sketchGeometry.Envelope.XMax, zoomLevel, out x2, out y1);
       var desiredRecordCount = 1000;
-      var desiredPixelHeightWidthRatio = (int)(desiredRecordCount * ((double)(y2 - y1) / (x2 - x1)));
+      var desiredPixelHeight = (int)(desiredRecordCount * ((double)(y2 - y1) / (x2 - x1)));
       var tokenSource = new System.Threading.CancellationTokenSource();
-      var t1 = service.FetchAllCatalogItems(sketchGeometry.Envelope, desiredRecordCount, desiredPixelHeightWidthRatio, tokenSource.Token);
-      var t2 = service.FetchDefaultCatalogItems(sketchGeometry.Envelope, desiredRecordCount, desiredPixelHeightWidthRatio, tokenSource.Token);
+      var t1 = service.FetchAllCatalogItems(sketchGeometry.Envelope, desiredRecordCount, desiredPixelHeight, tokenSource.Token);
+      var t2 = service.FetchDefaultCatalogItems(sketchGeometry.Envelope, desiredRecordCount, desiredPixelHeight, tokenSource.Token);
       var t3 = TaskEx.Delay(new TimeSpan(0, 0, 30));
       var completedTask = await TaskEx.WhenAny(TaskEx.WhenAll(t1, t2), t3);
       if (completedTask == t3)
@@ -107,22 +107,22 @@ namespace WeltaTo.ImageConnect.Services
       var defaultFeatureIds = new HashSet<string>(defaultFeaturesResponse.Select(f => f.FeatureId));
       var defaultFeatures = allFeaturesResponse.Where(f => defaultFeatureIds.Contains(f.FeatureId)).ToList();
 
-      sketchGeometry = (IPolygon)sketchGeometry.Project(4326);
+      sketchGeometry = (IPolygon)sketchGeometry.Project(WGS84Constants.WKID);
       var sketchOp = (IRelationalOperator)sketchGeometry;
-      var edgeAreas = new List<CatalogFeature>();
+      var intersectingFeatures = new List<CatalogFeature>();
       foreach (var feature in defaultFeatures)
       {
         if (feature.SourceUnit == "DEM")
         {
           continue;
         }
-        var polygon = (IPolygon)feature.Geometry.Project(4326);
+        var polygon = (IPolygon)feature.Geometry.Project(WGS84Constants.WKID);
         if (!sketchOp.Disjoint(polygon))
         {
-          edgeAreas.Add(feature);
+          intersectingFeatures.Add(feature);
         }
       }
-      if (edgeAreas.Count == 0)
+      if (intersectingFeatures.Count == 0)
       {
         MessageBox.Show("No default imagery was found in the selected area.  Try selecting a smaller polygon because there is a limit on the size of an area that can be queried.");
         return;
@@ -133,7 +133,7 @@ namespace WeltaTo.ImageConnect.Services
 
       var fieldNames = new List<String>() { "id", "Headline", "IsColor" };
 
-      ISpatialReference spatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(4326);
+      ISpatialReference spatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(WGS84Constants.WKID);
       IFeatureClass featureClass = ArcGisUtility.Utility.SaveObjectsToFeatureClass(
         workspace,
         featureDataset,
@@ -141,7 +141,7 @@ namespace WeltaTo.ImageConnect.Services
         spatialReference,
         fieldNames, // these are the native field names of the objects
         CatalogFeature.FieldNameMapping, // this maps the field names to actual shapefile (aliased) field names
-        edgeAreas,
+        intersectingFeatures,
         null);
 
       if (dialog.Model.DisplayInArcMap)
@@ -181,7 +181,7 @@ namespace WeltaTo.ImageConnect.Services
 
       IPolygon polygon = null;
 
-      ISpatialReference outSpatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(4326);
+      ISpatialReference outSpatialReference = ArcGisUtility.Utility.CreateSpatialReferenceBySRID(WGS84Constants.WKID);
 
       if (enumFeatures != null)
       {

@@ -145,12 +145,8 @@ namespace WeltaTo.ImageConnect.Services
                 }
             };
 
-            var filterString = Serializer.Serialize(filter);
-
-            var pFClass = await layerApplicationService.FetchInclusionAreaItemsToFeatureClass(
+            IFeatureClass outFeatureClass = await layerApplicationService.FetchInclusionAreaItemsToFeatureClass(
                 pFeatureWorkspace, pFeatDataset, projectDialog.Model.NewFeatureClassName, filter);
-
-            IFeatureClass outFeatureClass = pFClass;
 
             // If we're displaying the feature class in ArcMap, add it to the map.  If we're not
             // displaying it in ArcMap, put up a MessageBox indicating we're done.

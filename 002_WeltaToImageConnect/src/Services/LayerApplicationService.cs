@@ -377,7 +377,7 @@ namespace WeltaTo.ImageConnect.Services
             }
         }
 
-        internal void UpdateInclusionArealayer(XElement featureCollection)
+        internal void UpdateInclusionAreaLayer(XElement featureCollection)
         {
             if (gsService.InclusionAreaArcLayer != null)
             {

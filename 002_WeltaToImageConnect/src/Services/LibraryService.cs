@@ -42,7 +42,7 @@ namespace WeltaTo.ImageConnect.Services
     readonly RestClient client;
     string connectId;
 
-    private readonly RestSharpDataContractJsonDeserializer serializer
+    private readonly RestSharpDataContractJsonDeserializer jsonDeserializer
        = new RestSharpDataContractJsonDeserializer(FixEVLibraryJson);
 
     private static readonly log4net.ILog logger = AddInLogging.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
@@ -52,7 +52,7 @@ namespace WeltaTo.ImageConnect.Services
     public RestSharpLibraryService()
     {
       client = new RestClient();
-      client.AddHandler("application/json", serializer);
+      client.AddHandler("application/json", jsonDeserializer);
       client.UserAgent = ThisAddIn.Description;
     }
 
@@ -105,7 +105,6 @@ namespace WeltaTo.ImageConnect.Services
 
     public Task DownloadLibraryItemAsync(int requestId, string filePath, IDownloadProgress progress, int? requestItemId = null)
     {
-      DateTime start = System.DateTime.Now;
       logger.Info("Downloading file requestId=" + requestId + " requestItemid=" + requestItemId + " filePath=" + filePath);
       // Construct the request path without server name.
       string requestPath = CreateDownloadItemLibraryRequest(requestId, requestItemId);
@@ -130,8 +129,7 @@ namespace WeltaTo.ImageConnect.Services
         }
 
         HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, requestUrl);
-        var res = httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead);
-        var response = res.Result;
+        var response = httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead).Result;
         // An error status (not found, server error) is thrown before the target file is created.
         response.EnsureSuccessStatusCode();
 
@@ -391,7 +389,7 @@ namespace WeltaTo.ImageConnect.Services
     {
       // Get needed requestId
       AllLibraryResponseRootSingle lrslib
-        = serializer.Deserialize<AllLibraryResponseRootSingle>(resp);
+        = jsonDeserializer.Deserialize<AllLibraryResponseRootSingle>(resp);
 
       // Get the rest of the original library request response.
       AllLibraryResponseRoot almr = resp.Data;

@@ -31,7 +31,7 @@ namespace WeltaTo.ImageConnect.Services
         private readonly string FEATURE_TYPE_RPM = "WeltaTo:RPMChangePolygons";
 
         // How do we know what the SRS will be for the WFS request?  Well, there is a "Default WFS CRS" specified in the
-        // ExecuteRequest response:
+        // GetCapabilities response:
         //
         //  <FeatureType>
         //    <Name>WeltaTo:FinishedFeature</Name>
@@ -108,9 +108,7 @@ namespace WeltaTo.ImageConnect.Services
             logger.Info("RPM polygon GetFeature URI:  " + baseRpmUri + "?" + string.Join("&", loggedParams));
 
             var requestStr = Serializer.Serialize(getFeature);
-            var response = await OgcWeb.ExecuteHttpPostRequestAsync(rpmGetFeatureUri, requestStr, Credential, token).ConfigureAwait(false);
-
-            using (var result = response)
+            using (var result = await OgcWeb.ExecuteHttpPostRequestAsync(rpmGetFeatureUri, requestStr, Credential, token).ConfigureAwait(false))
             {
                 try
                 {
@@ -202,9 +200,7 @@ namespace WeltaTo.ImageConnect.Services
             logger.Info("Catalog item GetFeature URI:  " + baseCatalogFeatureUri + "?" + string.Join("&", loggedParams));
 
             var requestStr = Serializer.Serialize(getFeature);
-            var response = await OgcWeb.ExecuteHttpPostRequestAsync(catalogGetFeatureUri, requestStr, Credential, token).ConfigureAwait(false);
-
-            using (var result = response)
+            using (var result = await OgcWeb.ExecuteHttpPostRequestAsync(catalogGetFeatureUri, requestStr, Credential, token).ConfigureAwait(false))
             {
                 try
                 {
@@ -259,7 +255,7 @@ namespace WeltaTo.ImageConnect.Services
             if (!found)
             {
                 logger.Warn($"Could not set default SRID from {FEATURE_TYPE} in WFS ExecuteRequest.  Falling back on default 4326.");
-                SRIDdefault = 4326;
+                SRIDdefault = WGS84Constants.WKID;
             }
             else
             {
@@ -308,12 +304,12 @@ namespace WeltaTo.ImageConnect.Services
 
         protected string BuildQueryString(NameValueCollection queryParams)
         {
-            var sb = new List<string>();
+            var pairs = new List<string>();
             foreach (string key in queryParams)
             {
-                sb.Add(key + "=" + queryParams[key]);
+                pairs.Add(key + "=" + queryParams[key]);
             }
-            return string.Join("&", sb.ToArray());
+            return string.Join("&", pairs.ToArray());
         }
     }
 }

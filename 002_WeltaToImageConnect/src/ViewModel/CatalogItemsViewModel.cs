@@ -482,7 +482,7 @@ namespace WeltaTo.ImageConnect.ViewModel
             try
             {
                 InclusionAreaFeatureCollection = task.Result;
-                layerApplicationService.UpdateInclusionArealayer(InclusionAreaFeatureCollection);
+                layerApplicationService.UpdateInclusionAreaLayer(InclusionAreaFeatureCollection);
             }
             catch (Exception e)
             {

@@ -55,15 +55,15 @@ namespace ImageConnect.Tests.InclusionAreas
                 // The map update's inclusion branch finds the layer by its extension, then merges the served areas.
                 var found = Utility.FindLayerByType<IFeatureLayer>(map).Single(l => l.Name == "Inclusion Areas (DCA-2024-02)");
                 Assert.Same(wfsLayer, found.GetLayerExtension<ArcGisWfsLayer>());
-                service.UpdateInclusionArealayer(service.FetchInclusionAreaItems(WashingtonDC, true, CancellationToken.None).Result);
+                service.UpdateInclusionAreaLayer(service.FetchInclusionAreaItems(WashingtonDC, true, CancellationToken.None).Result);
                 var merged = Features(wfsLayer.FeatureClass);
                 Assert.Equal(new object[] { "National Mall" }, merged.Select(f => Value(f, "name")));
                 Assert.StartsWith("InclusionArea.", (string)Value(merged[0], "GmlId"));
 
                 // Panning back keeps the feature (same OID), panning away removes it.
-                service.UpdateInclusionArealayer(service.FetchInclusionAreaItems(WashingtonDC, true, CancellationToken.None).Result);
+                service.UpdateInclusionAreaLayer(service.FetchInclusionAreaItems(WashingtonDC, true, CancellationToken.None).Result);
                 Assert.Equal(merged[0].OID, Features(wfsLayer.FeatureClass).Single().OID);
-                service.UpdateInclusionArealayer(service.FetchInclusionAreaItems(Denver, true, CancellationToken.None).Result);
+                service.UpdateInclusionAreaLayer(service.FetchInclusionAreaItems(Denver, true, CancellationToken.None).Result);
                 Assert.Empty(Features(wfsLayer.FeatureClass));
             }
             finally { map.DeleteLayer(wfsLayer.Layer); }
@@ -104,7 +104,7 @@ namespace ImageConnect.Tests.InclusionAreas
             var wfsLayer = service.AddInclusionAreaLayer("DEN-2024-01");
             try
             {
-                service.UpdateInclusionArealayer(service.FetchInclusionAreaItems(Denver, true, CancellationToken.None).Result);
+                service.UpdateInclusionAreaLayer(service.FetchInclusionAreaItems(Denver, true, CancellationToken.None).Result);
                 var areas = Features(wfsLayer.FeatureClass).OrderBy(f => (string)Value(f, "name")).ToList(); // Central Park, Downtown Denver
                 var featureClass = wfsLayer.FeatureClass;
 
