@@ -2,7 +2,7 @@
 // It reads the add-in's Config.esriAddinX, loads the add-in assembly, calls the [StartupObject]'s Initialize with the
 // stand-in application (and, for the add-in's Editor part, the Editor) as hook, registers the declared menus and toolbar,
 // creates the declared buttons, dockable windows and Editor extension, then runs the commands of its command line.
-//   ArcMapHost.exe [add-in folder] command...   (folder default: 002_WeltaToImageConnect/bin/Debug/net48)
+//   ArcMapHost.exe [add-in folder] command...   (folder default: WeltaTo.ImageConnect/bin/Debug/net48)
 // Commands: list | <button id or class name> | extent:xmin,ymin,xmax,ymax (Web Mercator) | new-document | open-document |
 //   close-document | start-editing:<layer> | create-feature:<layer>:<shape> | change-feature:<layer>:<oid>:<shape or field=value> |
 //   delete-feature:<layer>:<oid> | stop-editing:save|discard | select-layer:<layer> | wait:<seconds> | set:<Setting>=<value>
@@ -38,7 +38,7 @@ static class Program
 
     static int Main(string[] args)
     {
-        string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../002_WeltaToImageConnect/bin/Debug/net48"));
+        string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../WeltaTo.ImageConnect/bin/Debug/net48"));
         if (args.Length > 0 && Directory.Exists(args[0])) { folder = Path.GetFullPath(args[0]); args = args.Skip(1).ToArray(); }
 
         // ArcMap's main thread is a UI thread: async continuations and their exceptions come back to it.

@@ -19,9 +19,9 @@ namespace ImageConnect.Tests
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             if (File.Exists(Path.Combine(dir.FullName, "WeltaTo.ImageConnect.dll")) && File.Exists(Path.Combine(dir.FullName, "Config.esriAddinX")))
                 return dir.FullName;
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "002_WeltaToImageConnect")))
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "WeltaTo.ImageConnect")))
                 dir = dir.Parent;
-            return Path.Combine(dir.FullName, "002_WeltaToImageConnect", "bin", "Debug", "net48");
+            return Path.Combine(dir.FullName, "WeltaTo.ImageConnect", "bin", "Debug", "net48");
         }
 
         [Fact]
